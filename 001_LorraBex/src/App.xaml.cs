@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace LorraBex {
+    
+    
+    /// <summary>
+    /// App
+    /// </summary>
+    public partial class App : Application {
+    }
+}
