@@ -83,7 +83,7 @@ namespace LorraBex
             mainWindow.AppendToLogView("Verify application");
             PSOC5BootloaderCheckSumResp applicationChecksum = session.GetApplicationChecksum();
             // Any non-zero application checksum counts as success; zero fails the run.
-            if (applicationChecksum.Checksum > 0)
+            if (applicationChecksum.CheckSum > 0)
                 mainWindow.AppendToLogView("Verification succeed");
             else
                 throw new Exception("Verification failed");
