@@ -35,19 +35,20 @@ namespace Connection {
         private GattCharacteristic TX_characteristic = null;
 
         private static Thread dataHandleThread = null;
+        private static volatile bool stopDataHandle = false;
 
         // Handles Bluetooth data streamed from RN4870. This is not done like for the other comms but in its separate thread
         // to minimize message read delays that can occur with the asynchronous callbacks used with notifyValueChanged
         // (there were regular delays of 4-7ms between consecutive messages read through the event handler)
         private void handleBluetoothData ()
         {
-            while (true)
+            while (!stopDataHandle)
             {
                 try
                 {
                     // Polls every 1 ms instead of waiting on a signal. The catch below keeps the
-                    // loop alive, so it ends only when Close aborts the thread.
-                    while (bluetoothDataQueue.Count == 0)
+                    // loop alive, so it ends only when Close sets stopDataHandle.
+                    while (bluetoothDataQueue.Count == 0 && !stopDataHandle)
                     {
                         Thread.Sleep (1);
                     }
@@ -447,6 +448,7 @@ namespace Connection {
                         DataContext.IsConnected = true;
                         responding = true;
                         // Background thread, so it does not keep the process alive on exit.
+                        stopDataHandle = false;
                         dataHandleThread = new Thread (handleBluetoothData)
                         {
                             Priority = ThreadPriority.AboveNormal,
@@ -478,7 +480,7 @@ namespace Connection {
                 {
                     // Stopped first, so no queued packet is processed while the connection is
                     // being torn down.
-                    dataHandleThread.Abort ();
+                    stopDataHandle = true;
                     dataHandleThread = null;
                 }
             }
@@ -517,6 +519,18 @@ namespace Connection {
                 // closed and later packets are no longer blocked by disconnecting.
                 DataContext.IsConnected = false;
                 disconnecting = false;
+            }
+        }
+
+        public void Disconnect ()
+        {
+            // Stops the board's notifications and detaches the handler, so the next attempt or
+            // the rest of Close starts from a quiet link.
+            if (TX_characteristic != null)
+            {
+                TX_characteristic.ValueChanged -= TX_data_ValueChanged;
+                Task t = Task.Run (() => TX_characteristic.WriteClientCharacteristicConfigurationDescriptorAsync (GattClientCharacteristicConfigurationDescriptorValue.None));
+                t.Wait (4000);
             }
         }
 
@@ -571,7 +585,7 @@ namespace Connection {
 
             if(JSONObject != null)
             {
-                var cons = JSONObject;
+                dynamic cons = JSONObject;
                 // Only the first "BLE" entry and its first hw_id entry are used. Each UUID found
                 // there overrides its default on its own.
                 foreach (var con in cons)

@@ -2,6 +2,7 @@ using System;
 using System.IO.Ports;
 using System.Linq;
 using System.Threading;
+using EvKit;
 using EvKit.SensorInfrastructure.Logger;
 using EvKit.SensorInfrastructure.Interfaces;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Net.Sockets;
 using System.Threading;
+using EvKit;
 using EvKit.Properties;
 using EvKit.SensorInfrastructure.Logger;
 using EvKit.SensorInfrastructure.Interfaces;
@@ -46,7 +47,7 @@ namespace Connection
             {
                 // Starts in raw mode: until this flag is set true, the read loop only reports
                 // connected every 100 ms and never reads the stream.
-                useProtocolForData = false;
+                ConnectionInterface.useProtocolForData = false;
                 socket = new TcpClient();
                 if (useADB)
                 {
@@ -167,14 +168,14 @@ namespace Connection
                     }
                     else if (socket != null && _stream != null && socket.Connected)
                     {
-                        if (useProtocolForData)
+                        if (ConnectionInterface.useProtocolForData)
                         {
                             int numBytes = 1;
                             // Reads until the stream returns 0 bytes (peer closed) or raw mode is
                             // switched back on.
                             while (numBytes > 0)
                             {
-                                if (!useProtocolForData)
+                                if (!ConnectionInterface.useProtocolForData)
                                 {
                                     break;
                                 }

@@ -1,9 +1,9 @@
 using CommandLine;
 using CommandLine.Text;
-using EvKit.Connection;
-using EvKit.Logger;
+using Connection;
+using Logger;
 using EvKit.Properties;
-using EvKit.SensorFusion;
+using SensorFusion;
 using EvKit.SensorInfrastructure.Interfaces;
 using EvKit.SensorInfrastructure.Logger;
 using EvKit.ViewModel;
@@ -16,7 +16,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
-using DataLogger = EvKit.Logger.DataLogger;
+using DataLogger = Logger.DataLogger;
 
 namespace EvKit
 {
@@ -255,7 +255,7 @@ namespace EvKit
 
                     // If parsing fails, the run skips straight to ExitFromApplication at the end
                     // of this block.
-                    if (Parser.Default.ParseArguments(arguments, options))
+                    if (Parser.Default.ParseArguments<Options>(arguments.Skip(1)).WithParsed(parsed => options = parsed) is Parsed<Options>)
                     {
                         // An input file is required only for replay mode. Socket, pipe and test
                         // modes run without one.

@@ -10,6 +10,7 @@ namespace EvKit
         Magnetometer,
         Gyroscope,
         Pressure,
-        Temperature
+        Temperature,
+        Inclinometer
     }
 }

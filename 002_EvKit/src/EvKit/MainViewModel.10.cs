@@ -1,5 +1,3 @@
-using ADIEVAL.Models;
-using Microsoft.Practices.Prism.Mvvm;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -29,7 +27,6 @@ using OxyPlot.Series;
 using Windows.UI.Notifications;
 using GalaSoft.MvvmLight.Ioc;
 using System.Linq.Expressions;
-using EvKit.Util;
 namespace EvKit
 {
     public partial class MainViewModel : INotifyPropertyChanged, IDisposable

@@ -14,7 +14,7 @@ using EvKit.SensorInfrastructure.Logger;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using static EvKit.SensorFusion.SensorFusion;
+using static SensorFusion.SensorFusion;
 
 namespace EvKit
 {

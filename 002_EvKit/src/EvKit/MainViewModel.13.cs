@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
-using Microsoft.Practices.Prism.Mvvm;
 using System.Windows;
 using OxyPlot;
 using System.Threading.Tasks;
@@ -14,7 +13,6 @@ using Microsoft.Win32;
 using System.Reflection;
 using Notifications.Wpf;
 
-using EvKit.Resources;
 using EvKit.ViewModel;
 using Connection;
 

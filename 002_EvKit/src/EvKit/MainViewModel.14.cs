@@ -8,11 +8,9 @@ using System.Threading.Tasks;
 
 using Newtonsoft.Json.Linq;
 using EvKit.SensorInfrastructure;
-using PWMTabViews.ViewModel;
 using System.Configuration;
 using System.Threading;
 using System.IO.Compression;
-using EvKit.SensorInfrastructure.Serializers;
 using EvKit.SensorInfrastructure.Logger;
 using EvKit.SensorInfrastructure.Interfaces;
 

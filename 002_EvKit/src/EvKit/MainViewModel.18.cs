@@ -1,4 +1,3 @@
-using EvKit.SensorInfrastructure.EvalKit;
 using OxyPlot;
 using OxyPlot.Series;
 using System;
@@ -21,19 +20,14 @@ using Microsoft.Win32;
 using DataFormats = System.Windows.DataFormats;
 using Path = System.IO.Path;
 using System.Xml.Serialization;
-using EvKit.SensorInfrastructure.Infrastructure;
 using EvKit.SensorInfrastructure.Models.Device;
-using EvKit.SensorInfrastructure.ViewModels;
-using EvKit.SensorInfrastructure.Models.BoardFile;
 using EvKit.SensorInfrastructure.Logger;
 using EvKit.SensorInfrastructure.Models;
 using LiveCharts;
 using LiveCharts.Wpf;
 using Xceed.Wpf.AvalonDock.Layout;
 using CommandLine;
-using Microsoft.Practices.Prism.Mvvm;
 using System.Management;
-using EvKit.SensorInfrastructure.Utilities;
 using EvKit.SensorInfrastructure.Interfaces;
 
 namespace EvKit

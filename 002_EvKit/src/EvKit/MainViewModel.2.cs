@@ -1,14 +1,6 @@
-using EvKit.DataCollector;
-using EvKit.GUIInfrastructure;
-using EvKit.GUIInfrastructure.Commands;
-using EvKit.GUIInfrastructure.Desing;
 using EvKit.Properties;
 using EvKit.SensorInfrastructure.Interfaces;
-using EvKit.SensorInfrastructure.Interfaces.Det;
-using EvKit.SensorInfrastructure.Interfaces.DeviceLevel;
-using EvKit.SensorInfrastructure.Interfaces.Gui;
 using EvKit.SensorInfrastructure.Logger;
-using Microsoft.Practices.Prism.Mvvm;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Notifications.Wpf;

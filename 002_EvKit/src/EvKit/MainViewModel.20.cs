@@ -5,31 +5,15 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Connection;
-using EvKit.Model.Background;
-using EvKit.Model.Tool;
 using EvKit.Properties;
-using EvKit.UI.View;
-using EvKit.UI.ViewModel;
-using EvKit.Util;
 using EvKit.ViewModel;
-using EvKit.SensorInfrastructure.ExternalControl;
 using EvKit.SensorInfrastructure.Logger;
-using EvKit.SensorInfrastructure.Models.Background;
-using EvKit.SensorInfrastructure.Models.Communication;
 using EvKit.SensorInfrastructure.Models.Device;
-using EvKit.SensorInfrastructure.Models.Tool;
-using EvKit.UITypeControl.ViewModel.Util;
-using EvKit.View.ConfigFileCreator.ViewModel;
 using Newtonsoft.Json;
-using EvKit.SensorInfrastructure.Models.GeSi;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Win32;
 using EvKit.SensorInfrastructure.Interfaces;
 using System.IO;
-using EvKit.SensorInfrastructure.Configurations;
-using EvKit.SensorInfrastructure.Enums;
-using EvKit.SensorInfrastructure.Communication;
-using EvKit.SensorInfrastructure.Util;
 using Newtonsoft.Json.Linq;
 using System.Timers;
 
@@ -161,7 +145,7 @@ namespace EvKit
                 SetGPIOPWMADCLines();
 
                 // Read RoKiX Data Model
-                ReadRoKiXDataModel();
+                ReadDraleNexDataModel();
 
                 //update device list to the one from the imported board configs.
                 parseDeviceList();

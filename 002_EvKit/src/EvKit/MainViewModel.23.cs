@@ -161,7 +161,7 @@ namespace EvKit
       }
       return retVal;
     }
-    private string stream_conf_dir;
+    private string stream_conf_dir = "";
 
     public string StreamConfDir
     {

@@ -1,28 +1,13 @@
 using Connection;
-using EvKit.DataModel.Commands;
-using EvKit.DataModel.Commands.DataModels;
-using EvKit.DataModel.Interfaces;
-using EvKit.EvkInfrastructure;
-using EvKit.Measurement;
-using EvKit.Models;
-using EvKit.Models.Macro;
-using EvKit.Powershell;
 using EvKit.Properties;
 using EvKit.SensorInfrastructure.Interfaces;
 using EvKit.SensorInfrastructure.Logger;
 using GalaSoft.MvvmLight.CommandWpf;
-using Microsoft.Practices.Prism.Mvvm;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
-using Notification.Wpf;
-using Notification.Wpf.Constants;
 using OxyPlot;
 using OxyPlot.Axes;
-using OxyPlot.GettingStarted6.Oxyplot;
 using OxyPlot.Series;
-using SELRILIN.Charts;
-using SELRILIN.Charts.Measurement;
-using SELRILIN.Infrastructure;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -36,7 +21,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml.Serialization;
 using static Connection.Protocol;
-using static EvKit.EvkInfrastructure.EvkCommand;
 using Application = System.Windows.Forms.Application;
 
 namespace EvKit

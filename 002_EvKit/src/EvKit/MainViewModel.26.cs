@@ -27,7 +27,6 @@ using LiveCharts.Wpf;
 
 using System.Diagnostics;
 using System.Security.Principal;
-using Xceed.Wpf.AvalonDock.Themes;
 using Path = System.IO.Path;
 using LiveCharts.Defaults;
 using System.Dynamic;

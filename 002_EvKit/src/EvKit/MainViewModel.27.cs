@@ -855,6 +855,25 @@ namespace EvKit
         /// with BeginInvoke. The popup exists only while wake-up is detected, and notifications are
         /// sent only on the transitions into and out of that state.
         /// </summary>
+        /// <summary>
+        /// STREAMING_STOP closes the wake-up popup, since no later sample will close it.
+        /// </summary>
+        private void ShowTriggeredPopupWindow(PopUpWindowVisibleType type, bool sendNotification = true)
+        {
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (type == PopUpWindowVisibleType.STREAMING_STOP && popUpWindow != null)
+                {
+                    if (sendNotification)
+                    {
+                        SendNotificationEvent(new Notification { Type = "Back to sleep" });
+                    }
+                    popUpWindow.Close();
+                    popUpWindow = null;
+                }
+            }));
+        }
+
         private void ShowTriggeredPopupWindow(double sensordata)
         {
             try

@@ -1,7 +1,5 @@
 #pragma warning disable CS0616
 
-using EvKit.Commands;
-using Microsoft.Practices.Prism.Mvvm;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using MathNet.Numerics.IntegralTransforms; //For FFT calculation
@@ -18,13 +16,10 @@ using System.IO.Ports;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Windows;
-using Xceed.Wpf.AvalonDock.Themes;
-using EvKit.UI.Controls;
 using NCalc;
 using Notifications.Wpf;
 using Polly;
 using PWMTabViews;
-using Microsoft.Practices.Prism.Mvvm.Interfaces;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using OxyPlot.Axes;
@@ -173,7 +168,7 @@ namespace EvKit
                                 // about 0.000806. An empty string leaves it at 0, not 1.
                                 if (SI_multiplier != "")
                                 {
-                                    var e = new Expression(SI_multiplier);
+                                    var e = new NCalc.Expression(SI_multiplier);
                                     var eValu = e.Evaluate();
                                     SI_mul = Convert.ToDouble(eValu, CultureInfo.InvariantCulture);
                                 }

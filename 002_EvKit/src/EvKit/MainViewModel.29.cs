@@ -5,16 +5,13 @@ using System.Runtime.CompilerServices;
 using System.IO;
 using System.Windows;
 using System.Linq;
-using Cyrivik.Connection;
 using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.Series;
-using System.ComponentModel.Composition;
 using Newtonsoft.Json;
 using System.Collections.ObjectModel;
 using MathNet.Numerics.IntegralTransforms;
 using NCalc;
-using Cyrivik.Utilities;
 using System.Diagnostics.Contracts;
 using System.Threading;
 using System.Windows.Forms;
@@ -22,7 +19,6 @@ using Polly;
 using Newtonsoft.Json.Linq;
 using System.Windows.Controls;
 using Microsoft.Win32;
-using Cyrivik.openBase;
 using Application = System.Windows.Application;
 using MenuItem = System.Windows.Controls.MenuItem;
 using Notifications.Wpf;
@@ -491,17 +487,6 @@ namespace EvKit
         /// </summary>
         private static List<Dictionary<string, object>> plotterData = new List<Dictionary<string, object>>();
         private static List<LineSeries> plotterLines = new List<LineSeries>();
-        private static List<List<double>> plotterLineData = new List<List<double>>();
-        private static List<Connection.FixedSizedQueue<double>> plotterFFTData = new List<Connection.FixedSizedQueue<double>>();
-        private static double[] hammingPeriod = new double[0];
-        private static List<int> plotterChannelLengths = new List<int>();
-        private static List<double> plotterSIMultipliers = new List<double>();
-        private static List<double> plotterSIOffsets = new List<double>();
-        private static List<string[]> plotterChannelNames = new List<string[]>();
-        private static List<int[]> plotterChannelLineIndexes = new List<int[]>();
-        private static List<int[]> plotterSubChannelLineIndexes = new List<int[]>();
-        private static List<List<string>> plotterSubChannelDataNames = new List<List<string>>();
-        private static List<int[]> hiddenSubChannelLineIndexes = new List<int[]>();
         /// <summary>
         /// MinimumRange 0.1 stops the user zooming in below a span of 0.1 units.
         /// </summary>

@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using Xceed.Wpf.AvalonDock.Layout;
 using EvKit.SensorInfrastructure.Interfaces;
 using EvKit.SensorInfrastructure.Logger;
-using EvKit.Constants;
 
 namespace EvKit
 {

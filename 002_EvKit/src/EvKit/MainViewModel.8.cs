@@ -1,17 +1,8 @@
 using Connection;
-using EvKit.DeviceMgrConfiguration;
-using EvKit.Maintenance;
-using EvKit.Model;
 using EvKit.Properties;
 using EvKit.SensorInfrastructure;
-using EvKit.SensorInfrastructure.Instances;
 using EvKit.SensorInfrastructure.Interfaces;
 using EvKit.SensorInfrastructure.Logger;
-using EvKit.SensorInfrastructure.PowerManagement;
-using EvKit.Sheets;
-using EvKit.Views;
-using EvKit_Sensors.SensorsDictionary;
-using EVKMainWindow;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
 using LiveCharts.Defaults;

@@ -1,4 +1,4 @@
-using EvKit.Connection;
+using Connection;
 using EvKit.Properties;
 using EvKit.SensorInfrastructure.Interfaces;
 using EvKit.SensorInfrastructure.Logger;
@@ -186,10 +186,6 @@ namespace EvKit
         bool wakeUpInterruptIsVisible;
         bool showAllBoardConfigs;
         int _percentage;
-        dynamic board_config_json;
-        dynamic board_doc_from_json;
-        dynamic stream_config_json;
-        dynamic stream_doc_from_json;
         bool _gpioViewIsVisible;
         bool _isStatusVisible;
         bool _isPWMControlVisible;
@@ -506,16 +502,18 @@ namespace EvKit
         private string sensorStreamConfig = "";
         private string selectedSensorStream = "";
         private bool performingRegisterDump = false;
-        private bool board_config_set = false;
         private bool register_tab_visible = false;
         private Dictionary<string, GPIO> control = new Dictionary<string, GPIO>();
         private Dictionary<string, GPIO> status = new Dictionary<string, GPIO>();
         private Dictionary<string, PWM> pwmcontrol = new Dictionary<string, PWM>();
         private Dictionary<string, ADCNode> adcNodeDict = new Dictionary<string, ADCNode>();
+        /// <summary>
+        /// The pin configuration of each ADC node: [0] holds its pins and [1] their drives.
+        /// </summary>
+        public Dictionary<ADCNode, byte[][]> Gpio_Conf => adcNodeDict.Values.ToDictionary(node => node, node => node.Gpio_Conf);
 
         private BoardConfigData selectedBoardConfig = null;
 
-        private string stream_conf_dir = "";
         /// <summary>
         /// Gets and sets wheter in device is connected
         /// </summary>
@@ -740,8 +738,6 @@ namespace EvKit
 
         private ObservableCollection<BLEDevice> pairedBluetoothDevices = new ObservableCollection<BLEDevice>();
 
-        ObservableCollection<int> board_config_vids = new ObservableCollection<int>();
-        ObservableCollection<int> board_config_pids = new ObservableCollection<int>();
         bool pLinApiConnectionInUse = false;
         bool pCANBasicConnectionInUse = false;
         bool pLinApiDllNotFound = false;

@@ -15,14 +15,11 @@ using EvKit.SensorInfrastructure.Logger;
 using GalaSoft.MvvmLight.Ioc;
 using EvKit.ViewModel;
 using EvKit.SensorInfrastructure.Interfaces;
-using EvKit.Model;
 using System.ComponentModel;
 using System.Windows.Media.Media3D;
 using Xceed.Wpf.AvalonDock.Layout;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using ServiceProvider.DummyData;
-using ConfigurationFile;
 using System.Diagnostics;
 using GalaSoft.MvvmLight.Messaging;
 using System.Windows.Data;
@@ -132,7 +129,7 @@ namespace EvKit
             // initialized and before any timer can fire.
             Connection.ConnectionInterface.DataContext = myModel;
             SensorFusion.SensorFusion.DataContext = myModel;
-            EvKit.Logger.DataLogger.DataContext = myModel;
+            Logger.DataLogger.DataContext = myModel;
 
             myApp = (App)Application.Current;
 

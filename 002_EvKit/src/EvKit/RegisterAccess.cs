@@ -1,6 +1,6 @@
 using EvKit.SensorInfrastructure.Interfaces;
 using EvKit.SensorInfrastructure.Models;
-using EvKit.SensorInfrastructure.Values.Enums;
+using static EvKit.SensorInfrastructure.Values.Enums;
 using EvKit.ViewModel;
 using GalaSoft.MvvmLight.Ioc;
 using System;

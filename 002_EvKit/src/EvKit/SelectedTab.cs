@@ -9,5 +9,6 @@ namespace EvKit
         Plotter,
         AirMouse,
         Registers,
+        SensorsOnly,
     }
 }

@@ -14,6 +14,8 @@ namespace EvKit
         [Description("ACC + MAG")]
         ACC__MAG,
         [Description("Fusion not in use")]
-        NO__FUSION
+        NO__FUSION,
+        [Description("Fusion not in use")]
+        NO_FUSION
     }
 }

@@ -3,7 +3,6 @@ using System.IO;
 using System.Net.Http;
 using System.Reflection;
 using System.Windows;
-using EvKit.Core.Port;
 using EvKit.SensorInfrastructure.Logger;
 using EvKit.SensorInfrastructure.Interfaces;
 using Newtonsoft.Json;

@@ -1,4 +1,4 @@
-using EvKit.Connection;
+using Connection;
 using EvKit.ViewModel;
 using System;
 using System.Linq;

@@ -27,7 +27,7 @@ namespace Logger
                 pipeSecurity.AddAccessRule(pipeAccessRule);
 
                 // Now set the security and other settings 
-                serverStream = new NamedPipeServerStream("SolnotoEvKitUnity", PipeDirection.Out, 1, PipeTransmissionMode.Message, PipeOptions.None, 0, 1024, pipeSecurity);
+                serverStream = NamedPipeServerStreamAcl.Create("SolnotoEvKitUnity", PipeDirection.Out, 1, PipeTransmissionMode.Message, PipeOptions.None, 0, 1024, pipeSecurity);
                 //////////////////////////////////////////////////////////////////////////////////
 
                 // wait for a connection

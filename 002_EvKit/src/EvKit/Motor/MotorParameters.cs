@@ -1,9 +1,7 @@
-using EvKit.Models;
-using EvKit.PWM;
 using EvKit.SensorInfrastructure;
 using EvKit.SensorInfrastructure.Models;
-using EvKit.SensorInfrastructure.Values.Constants;
-using EvKit.SensorInfrastructure.Values.Enums;
+using static EvKit.SensorInfrastructure.Values.Constants;
+using static EvKit.SensorInfrastructure.Values.Enums;
 using EvKit.ViewModel;
 using GalaSoft.MvvmLight.Ioc;
 using System;

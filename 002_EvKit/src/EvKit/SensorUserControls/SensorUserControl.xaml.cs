@@ -1,11 +1,7 @@
-using EvKit.Dialogs;
-using EvKit.Helpers;
-using EvKit.Parsers;
 using EvKit.Properties;
 using EvKit.SensorInfrastructure.Helpers;
 using EvKit.SensorInfrastructure.Logger;
 using EvKit.SensorInfrastructure.Values;
-using EvKit.Strings;
 using EvKit.ViewModel;
 using GalaSoft.MvvmLight.Ioc;
 using PropertyTools.DataAnnotations;

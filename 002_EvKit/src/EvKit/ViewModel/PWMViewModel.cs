@@ -11,7 +11,6 @@ using System.Windows.Media.Animation;
 using LiveCharts.Defaults;
 using LiveCharts.Wpf;
 using LiveCharts.Configurations;
-using LiveCharts.Wpf.Charts.Base;
 using System.Windows.Media.Effects;
 using EvKit.Motor;
 using System.Windows.Controls.Primitives;

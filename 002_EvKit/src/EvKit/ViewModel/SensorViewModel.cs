@@ -11,7 +11,7 @@ using System.Xml;
 using System.Xml.Linq;
 
 using EvKit.SensorInfrastructure.EventModels;
-using EvKit.SensorInfrastructure.Values.Enums;
+using static EvKit.SensorInfrastructure.Values.Enums;
 using EvKit.SensorInfrastructure.Interfaces;
 using EvKit.SensorInfrastructure.Models;
 using EvKit.SensorInfrastructure.Models.Set;
@@ -184,7 +184,7 @@ namespace EvKit.ViewModel
             else
             {
                 LogHelper.LogError("SensorViewModel", "_xmlParser_XmlHandled", "XML ERROR While parsing data");
-                setParserState(e.ErrorType == XmlReaderError.NOT_FOUND ? XmlParserState.FILE_NOT_FOUND : XmlParserState.ERROR);
+                setParserState(e.ErrorType == XmlReaderErrorType.NOT_FOUND ? XmlParserState.FILE_NOT_FOUND : XmlParserState.ERROR);
             }
         }
 

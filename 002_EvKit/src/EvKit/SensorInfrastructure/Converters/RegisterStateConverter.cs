@@ -1,4 +1,4 @@
-using EvKit.SensorInfrastructure.Values.Enums;
+using static EvKit.SensorInfrastructure.Values.Enums;
 using System;
 using System.Windows.Data;
 

@@ -1,5 +1,5 @@
 using EvKit.SensorInfrastructure.Logger;
-using EvKit.SensorInfrastructure.Values.Enums;
+using static EvKit.SensorInfrastructure.Values.Enums;
 using EvKit.SensorInfrastructure.Interfaces;
 using System;
 using System.Windows.Data;

@@ -1,5 +1,5 @@
 using EvKit.SensorInfrastructure.Models;
-using EvKit.SensorInfrastructure.Values.Enums;
+using static EvKit.SensorInfrastructure.Values.Enums;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,5 +1,5 @@
 using EvKit.SensorInfrastructure.Logger;
-using EvKit.SensorInfrastructure.Values.Enums;
+using static EvKit.SensorInfrastructure.Values.Enums;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -10,6 +10,7 @@ namespace EvKit.SensorInfrastructure.Interfaces
         void PrintToAppErrorLog(string classInfo, Exception ex, LogMsgType type = LogMsgType.DEBUG);
         void PrintToAppErrorLog(string err, LogMsgType type = LogMsgType.DEBUG);
         void PrintToSystemLog(string msg, bool appendToPreviousMessage = false);
+        void PrintToAppMessageLog(string msg);
         void PrintToDebugLog(string msg);
         void ClearAppErrorLog();
         void ClearSystemLog();

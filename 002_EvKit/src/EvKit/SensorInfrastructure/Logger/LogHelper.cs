@@ -44,6 +44,14 @@ namespace EvKit.SensorInfrastructure.Logger
 
         }
 
+        /// <summary>
+        /// An informational message goes to the application log with the INFO tag.
+        /// </summary>
+        public void PrintToAppMessageLog(string msg)
+        {
+            PrintToAppErrorLog(msg, LogMsgType.INFO);
+        }
+
         public void PrintToDebugLog(string msg)
         {
             if (!Properties.Settings.Default.Log_errors) return;

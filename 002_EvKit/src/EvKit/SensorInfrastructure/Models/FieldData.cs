@@ -1,13 +1,12 @@
 using EvKit.SensorInfrastructure.Helpers;
 using EvKit.SensorInfrastructure.Logger;
-using EvKit.SensorInfrastructure.Values.Enums;
+using static EvKit.SensorInfrastructure.Values.Enums;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
 using static System.Math;
-using EvKit.SensorInfrastructure.Parser;
 
 namespace EvKit.SensorInfrastructure.Models
 {

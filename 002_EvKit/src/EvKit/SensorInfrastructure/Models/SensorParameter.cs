@@ -1,7 +1,7 @@
 using EvKit.SensorInfrastructure.Helpers;
 using EvKit.SensorInfrastructure.Interfaces;
 using EvKit.SensorInfrastructure.Logger;
-using EvKit.SensorInfrastructure.Values.Enums;
+using static EvKit.SensorInfrastructure.Values.Enums;
 using EvKit.ViewModel;
 using GalaSoft.MvvmLight.Ioc;
 using MathNet.Numerics.Statistics;

@@ -3,7 +3,7 @@ using EvKit.SensorInfrastructure.Helpers;
 using EvKit.SensorInfrastructure.Interfaces;
 using EvKit.SensorInfrastructure.Logger;
 using EvKit.SensorInfrastructure.Models;
-using EvKit.SensorInfrastructure.Values.Enums;
+using static EvKit.SensorInfrastructure.Values.Enums;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
