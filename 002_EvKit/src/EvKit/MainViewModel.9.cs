@@ -43,7 +43,6 @@ using LiveCharts;
 using System.Windows.Media.Animation;
 using PropertyTools.DataAnnotations;
 using Popup = System.Windows.Controls.Primitives.Popup;
-using Connection;
 using static System.Collections.Specialized.BitVector32;
 using System.IO.Pipes;
 using System.Runtime.InteropServices.WindowsRuntime;
