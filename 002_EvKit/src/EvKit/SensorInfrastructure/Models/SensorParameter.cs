@@ -2,8 +2,6 @@ using EvKit.SensorInfrastructure.Helpers;
 using EvKit.SensorInfrastructure.Interfaces;
 using EvKit.SensorInfrastructure.Logger;
 using static EvKit.SensorInfrastructure.Values.Enums;
-using EvKit.ViewModel;
-using GalaSoft.MvvmLight.Ioc;
 using MathNet.Numerics.Statistics;
 using System;
 using System.Collections.Generic;
@@ -49,8 +47,6 @@ namespace EvKit.SensorInfrastructure.Models
         private RegisterValueStyle _mainStyle;
         private int _size;
         private int _registerAddressSize;
-
-        private SensorViewModel sensorViewModel = SimpleIoc.Default.GetInstance<SensorViewModel>();
 
         /// <summary>
         /// Constructor
