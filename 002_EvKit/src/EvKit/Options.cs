@@ -57,7 +57,7 @@ namespace EvKit
         [Option("socket", HelpText = "Send the live data over TCP on 127.0.0.1.")]
         public bool SocketMode { get; set; }
 
-        [Option("socket_port", Default = 8100, HelpText = "TCP port of the socket mode.")]
+        [Option("socket_port", Default = 27015, HelpText = "TCP port of the socket mode.")]
         public int SocketPort { get; set; }
 
         public string GetUsage()

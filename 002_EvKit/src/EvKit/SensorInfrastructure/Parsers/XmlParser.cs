@@ -72,10 +72,8 @@ namespace EvKit.SensorInfrastructure.Parsers
                     }
                     else
                     {
-                        // This returns without raising XmlHandled, so listeners get no result for
-                        // this case.
-                        LogHelper.Instance.PrintToAppErrorLog("XmlParser::ReadXmlFile > Register folder does not exist", LogMsgType.ERROR);
-                        return;
+                        // Neither the file nor the register folder exists: reported as NOT_FOUND.
+                        throw new FileNotFoundException("XmlParser::ReadXmlFile > Register folder does not exist", path);
                     }
                 }
 
