@@ -66,15 +66,6 @@ namespace EvKit
         public CRC Crc { get; set; }
     }
 
-    public class CRC
-    {
-        public string Polynomial { get; set; }
-        public string Initial_value { get; set; }
-        public bool Reflect_input { get; set; }
-        public bool Reflect_output { get; set; }
-        public string Xor_output { get; set; }
-    }
-
     public class ADCNode : BaseBus1Node
     {
         public byte Gpio1 { get; set; }
