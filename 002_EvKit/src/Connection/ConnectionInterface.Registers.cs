@@ -72,8 +72,9 @@ namespace Connection
             List<string> hdrs = streams.Select(s => (string)s["hdr"] ?? "").ToList();
             List<int> odrs = streams.Select(s => (int?)s["odr"] ?? 0).ToList();
             List<string> types = streams.Select(s => (string)s["type"] ?? "").ToList();
-            // A packet is the length byte plus the format's bytes: its header byte and payload.
-            streamDataLengths = fmts.Select(f => 1 + f.Sum(c => "<>=!@".Contains(c) ? 0 : "hHg".Contains(c) ? 2 : c == 'f' ? 4 : 1)).ToList();
+            // A packet is its length byte, its stream id and the payload that the format letters
+            // after the two-character prefix describe, as ConvertFuncs decodes them.
+            streamDataLengths = fmts.Select(f => 2 + f.Skip(2).Sum(c => "hHg".Contains(c) ? 2 : c == 'f' ? 4 : 1)).ToList();
             bool several = streams.Count > 1;
             DataContext.DataFmt = fmts.FirstOrDefault() ?? "";
             DataContext.DataHdr = several ? "" : hdrs.FirstOrDefault() ?? "";
