@@ -15,18 +15,13 @@ namespace EvKit.Tests
         private static readonly byte[] Check = Encoding.ASCII.GetBytes("123456789");
 
         [Fact]
-        public void Crc8_Poly0x131_AsTheSensorFramesUseIt()
+        public void Crc8_WithEitherSensorPolynomial()
         {
             // 0x80 runs off the top at once (0x100 ^ 0x131 = 0x31), then 0x31 shifts on seven
             // times: 62, C4, B9, 43, 86, 3D, 7A.
             Assert.Equal(0x7A, ConnectionInterface.CalculateCrc8(new byte[] { 0x80 }, 0x131, 0, "msb"));
             // With init 0xFF, the datasheet example 0xBE 0xEF gives 0x92.
             Assert.Equal(0x92, ConnectionInterface.CalculateCrc8(new byte[] { 0xBE, 0xEF }, 0x131, 0xFF, "msb"));
-        }
-
-        [Fact]
-        public void Crc8_Poly0x107()
-        {
             // A single 1 bit reaches the top after seven shifts and leaves the polynomial.
             Assert.Equal(0x07, ConnectionInterface.CalculateCrc8(new byte[] { 0x01 }, 0x107, 0, "msb"));
             Assert.Equal(0xF4, ConnectionInterface.CalculateCrc8(Check, 0x107, 0, "msb"));
