@@ -697,6 +697,8 @@ namespace EvKit
                         // Show cube Tab
                         myMainWindow.CubeTab.IsSelected = true;
                     }
+                    // Ask for the recorded file; choosing one starts its replay.
+                    GetOfflineDataFile();
                 }
                 else
                 {
