@@ -104,7 +104,7 @@ namespace EvKit {
         private void githublink_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e) {
             // Process.Start with a URL goes through the shell, which opens the default browser.
             if (githublink.Text != "") {
-                System.Diagnostics.Process.Start(githublink.Text);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(githublink.Text) { UseShellExecute = true });
             }
         }
 

@@ -360,7 +360,7 @@ namespace EvKit
                 {
                     if (ShowSystemMessageBox(string.Format("{0}\nCompatible BRANORIA EVK version is available. Click Yes if you want to open the BRANORIA EVK software website", messageBoxText), "Software update needed in order to use these configurations", MessageBoxButton.YesNo, MessageBoxImage.Information, MessageBoxResult.Yes) == MessageBoxResult.Yes)
                     {
-                        System.Diagnostics.Process.Start(this.CloudVersionInfo.url);
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(this.CloudVersionInfo.url) { UseShellExecute = true });
                     }
                 }
                 else

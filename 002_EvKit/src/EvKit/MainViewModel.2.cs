@@ -349,7 +349,7 @@ namespace EvKit
                             if (ShowSystemMessageBox("There is a new BRANORIA EVK GUI software ready to be installed. Click Yes if you want to open the BRANORIA EVK software website"
                                 , "Software update", MessageBoxButton.YesNo, MessageBoxImage.Asterisk) == MessageBoxResult.Yes)
                             {
-                                Process.Start(AboutBoxURL);
+                                Process.Start(new ProcessStartInfo(AboutBoxURL) { UseShellExecute = true });
                             }
                         }
                         else

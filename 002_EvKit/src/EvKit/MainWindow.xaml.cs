@@ -1179,14 +1179,14 @@ namespace EvKit
         {
             string targetPath = Path.Combine(projectDirectory, Properties.Settings.Default.UserGuideDirectory);
             if (Directory.Exists(targetPath))
-                Process.Start(targetPath);
+                Process.Start(new ProcessStartInfo(targetPath) { UseShellExecute = true });
         }
 
         private void releaseNoteItem_Click(object sender, RoutedEventArgs e)
         {
             string targetPath = Path.Combine(projectDirectory, "README.md");
             if (File.Exists(targetPath))
-                Process.Start(targetPath);
+                Process.Start(new ProcessStartInfo(targetPath) { UseShellExecute = true });
         }
 
         private void ExitMenuItem_Click(object sender, RoutedEventArgs e)
