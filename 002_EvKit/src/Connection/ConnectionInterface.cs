@@ -88,7 +88,7 @@ namespace Connection
 
         /// <summary>
         /// Opens the transport of DataContext.Connection. USB opens the PLIN adapter when the board
-        /// config lists a LIN connection, else the serial port: with auto-connect, the first port
+        /// config has a "lin" target, else the serial port: with auto-connect, the first port
         /// whose VID/PID the board config lists (any USB port when it lists none).
         /// </summary>
         public static void Connect()
@@ -105,7 +105,7 @@ namespace Connection
                         (socket = new SocketPortInterface(DataContext.Connection == ConnectionType.ANDROID__BLE)).Open();
                         break;
                     default:
-                        if (BoardConnections("LIN").Any())
+                        if (Targets().Any(t => (string)t["name"] == "lin"))
                         {
                             EVK_LIN_API.Open();
                         }
