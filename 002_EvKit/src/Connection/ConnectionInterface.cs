@@ -112,6 +112,13 @@ namespace Connection
                         else if (!Settings.Default.Auto_connect || FindBoardPort())
                         {
                             (serial = new SerialPortInterface()).Open();
+                            // A Solnoto IoT node counts as connected once the version drain has
+                            // seen it powered on.
+                            if (DataContext.SolnotoIoTconnected && serial.IsOpen())
+                            {
+                                connectingSolnotoIotUsb = true;
+                                Protocol.GetProtocolVersion(true);
+                            }
                         }
                         break;
                 }
