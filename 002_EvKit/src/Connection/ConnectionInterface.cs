@@ -127,6 +127,8 @@ namespace Connection
             {
                 LogHelper.Instance.PrintToAppErrorLog("ConnectionInterface::Connect", e, LogMsgType.ERROR);
             }
+            // The status bar shows the open COM port.
+            DataContext.RefreshProperty("SelectedConnection");
         }
 
         /// <summary>
@@ -160,6 +162,7 @@ namespace Connection
             useProtocolForData = false;
             boardConfigured = false;
             Protocol.ClearProtocolVersionInfo();
+            DataContext.RefreshProperty("SelectedConnection");
         }
 
         /// <summary>
