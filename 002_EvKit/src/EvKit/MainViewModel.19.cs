@@ -550,7 +550,7 @@ namespace EvKit
                     // board.
                     if (!DeviceSupportsUSB(boardFile) && !DeviceSupportsBluetooth(boardFile))
                     {
-                        if (fileName != "dralenex_board_rpi3_socket")
+                        if (fileName != "rokix_board_rpi3_socket")
                             continue;
                     }
                     // Supported is decided by the board file's structure_version against the
