@@ -54,6 +54,13 @@ namespace Connection
             {
                 DataContext.BoardCheckOngoing = false;
             }
+            // The control panel's GPIO and ADC values are polled from here on; a macro that
+            // changes the board (force) restarts the polling itself when it ends.
+            if (!force)
+            {
+                DataContext.startGPIOandADCmeasurement(false);
+                DataContext.startGPIOandADCmeasurement(true);
+            }
         }
 
         /// <summary>
