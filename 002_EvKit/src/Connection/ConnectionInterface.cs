@@ -88,7 +88,7 @@ namespace Connection
 
         /// <summary>
         /// Opens the transport of DataContext.Connection. USB opens the PLIN adapter when the board
-        /// config lists a LIN connection, else the serial port: with auto-connect, the first port
+        /// config has a "lin" target, else the serial port: with auto-connect, the first port
         /// whose VID/PID the board config lists (any USB port when it lists none).
         /// </summary>
         public static void Connect()
@@ -105,13 +105,20 @@ namespace Connection
                         (socket = new SocketPortInterface(DataContext.Connection == ConnectionType.ANDROID__BLE)).Open();
                         break;
                     default:
-                        if (BoardConnections("LIN").Any())
+                        if (Targets().Any(t => (string)t["name"] == "lin"))
                         {
                             EVK_LIN_API.Open();
                         }
                         else if (!Settings.Default.Auto_connect || FindBoardPort())
                         {
                             (serial = new SerialPortInterface()).Open();
+                            // A Solnoto IoT node counts as connected once the version drain has
+                            // seen it powered on.
+                            if (DataContext.SolnotoIoTconnected && serial.IsOpen())
+                            {
+                                connectingSolnotoIotUsb = true;
+                                Protocol.GetProtocolVersion(true);
+                            }
                         }
                         break;
                 }
@@ -120,6 +127,8 @@ namespace Connection
             {
                 LogHelper.Instance.PrintToAppErrorLog("ConnectionInterface::Connect", e, LogMsgType.ERROR);
             }
+            // The status bar shows the open COM port.
+            DataContext.RefreshProperty("SelectedConnection");
         }
 
         /// <summary>
@@ -153,6 +162,7 @@ namespace Connection
             useProtocolForData = false;
             boardConfigured = false;
             Protocol.ClearProtocolVersionInfo();
+            DataContext.RefreshProperty("SelectedConnection");
         }
 
         /// <summary>
