@@ -63,6 +63,8 @@ namespace Connection
         private static int readTimeout = defaultReadTimeout;
         // The reply id of the last request written (requests and replies differ by one).
         private static byte expectedResponse;
+        // The reply id that readByte has already taken off the link, for the read that follows.
+        private static int takenReplyType = -1;
 
         #region Connection lifecycle
 
@@ -336,6 +338,7 @@ namespace Connection
         /// </summary>
         public static void write(byte[] data, int length)
         {
+            takenReplyType = -1;
             if (length > 1)
             {
                 expectedResponse = (byte)(data[1] + 1);
@@ -388,8 +391,28 @@ namespace Connection
                 byte[] reply = AwaitReply(expectedResponse, false);
                 return reply == null ? 0 : reply.Length + 1;
             }
-            byte[] one = new byte[1];
-            return ReadRaw(one, 0, 1) == 1 ? one[0] : 0;
+            byte[] head = new byte[2];
+            for (var waited = Stopwatch.StartNew(); waited.ElapsedMilliseconds < readTimeout && ReadRaw(head, 0, 1) == 1;)
+            {
+                if (readMax || head[0] < 2 || DataContext.PLinApiConnectionInUse)
+                {
+                    return head[0];
+                }
+                if (ReadRaw(head, 1, 1) != 1)
+                {
+                    return 0;
+                }
+                if (head[1] == expectedResponse)
+                {
+                    takenReplyType = head[1];
+                    return head[0];
+                }
+                // A reply to an earlier request (GetProtocolVersion sends its request twice and
+                // reads one reply) is dropped, so that each request reads its own reply.
+                byte[] rest = new byte[head[0] - 2];
+                read(ref rest, rest.Length);
+            }
+            return 0;
         }
 
         /// <summary>
@@ -414,7 +437,13 @@ namespace Connection
                 Array.Copy(reply ?? new byte[0], buffer, Math.Min(reply?.Length ?? 0, length));
                 return;
             }
-            for (int done = 0, n; done < length && (n = ReadRaw(buffer, done, length - done)) > 0; done += n)
+            int taken = 0;
+            if (takenReplyType >= 0 && length > 0)
+            {
+                buffer[taken++] = (byte)takenReplyType;
+            }
+            takenReplyType = -1;
+            for (int done = taken, n; done < length && (n = ReadRaw(buffer, done, length - done)) > 0; done += n)
             {
                 if (readMax)
                 {
