@@ -89,14 +89,12 @@ namespace EvKit
                     int plotterBoolIndex = 0;
                     int plotterMainChannelIndex = 0;
                     List<dynamic> streamChannelsConfig = new List<dynamic>();
-                    // The config is read as groups only when its first item is itself an array;
-                    // otherwise no group is read. An empty channel list becomes one empty group.
-                    if (StreamConfigJSON.channels.Count > 0)
+                    // The config is read as groups when its first item is itself an array;
+                    // otherwise the flat list is one group. An empty channel list becomes one
+                    // empty group.
+                    if (StreamConfigJSON.channels.Count > 0 && ((JToken)StreamConfigJSON.channels[0]).Type == JTokenType.Array)
                     {
-                        if (((JToken)StreamConfigJSON.channels[0]).Type == JTokenType.Array)
-                        {
-                            streamChannelsConfig.AddRange(StreamConfigJSON.channels);
-                        }
+                        streamChannelsConfig.AddRange(StreamConfigJSON.channels);
                     }
                     else
                     {
