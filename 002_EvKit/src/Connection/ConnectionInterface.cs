@@ -63,8 +63,10 @@ namespace Connection
         private static int readTimeout = defaultReadTimeout;
         // The reply id of the last request written (requests and replies differ by one).
         private static byte expectedResponse;
-        // The reply id that readByte has already taken off the link, for the read that follows.
+        // The reply id that readByte has already taken off the link, for the read that follows,
+        // and the id of the last reply it handed on.
         private static int takenReplyType = -1;
+        private static int lastReplyType = -1;
 
         #region Connection lifecycle
 
@@ -402,13 +404,13 @@ namespace Connection
                 {
                     return 0;
                 }
-                if (head[1] == expectedResponse)
+                if (head[1] == expectedResponse || head[1] != lastReplyType)
                 {
-                    takenReplyType = head[1];
+                    takenReplyType = lastReplyType = head[1];
                     return head[0];
                 }
-                // A reply to an earlier request (GetProtocolVersion sends its request twice and
-                // reads one reply) is dropped, so that each request reads its own reply.
+                // A second reply to the last request (GetProtocolVersion sends its request twice
+                // and reads one reply) is dropped, so that the next request reads its own reply.
                 byte[] rest = new byte[head[0] - 2];
                 read(ref rest, rest.Length);
             }
