@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Controls;
 using Microsoft.Win32;
 using LorraBex.Properties;
 
@@ -24,8 +25,10 @@ namespace LorraBex
         {
             Dispatcher.Invoke(() =>
             {
-                LogView.Items.Add(text);
-                LogView.ScrollIntoView(text);
+                // Each run logs the same strings: a container of its own lets the view scroll to this entry, not the first equal one.
+                ListBoxItem item = new ListBoxItem() { Content = text };
+                LogView.Items.Add(item);
+                LogView.ScrollIntoView(item);
             });
         }
 
