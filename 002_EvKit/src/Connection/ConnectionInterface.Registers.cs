@@ -28,6 +28,10 @@ namespace Connection
         /// </summary>
         public static void configureBoard(bool force)
         {
+            if (!IsConnected())
+            {
+                return;
+            }
             DataContext.BoardCheckOngoing = true;
             try
             {
