@@ -63,10 +63,8 @@ namespace Connection
         private static int readTimeout = defaultReadTimeout;
         // The reply id of the last request written (requests and replies differ by one).
         private static byte expectedResponse;
-        // The reply id that readByte has already taken off the link, for the read that follows,
-        // and the id of the last reply it handed on.
+        // The reply id that readByte has already taken off the link, for the read that follows.
         private static int takenReplyType = -1;
-        private static int lastReplyType = -1;
 
         #region Connection lifecycle
 
@@ -404,13 +402,14 @@ namespace Connection
                 {
                     return 0;
                 }
-                if (head[1] == expectedResponse || head[1] != lastReplyType)
+                if (head[1] == expectedResponse)
                 {
-                    takenReplyType = lastReplyType = head[1];
+                    takenReplyType = head[1];
                     return head[0];
                 }
-                // A second reply to the last request (GetProtocolVersion sends its request twice
-                // and reads one reply) is dropped, so that the next request reads its own reply.
+                // Any other frame is dropped (a stream packet sent after the stream was stopped, or
+                // the second reply of GetProtocolVersion, which sends its request twice and reads
+                // one reply), so that each request reads its own reply.
                 byte[] rest = new byte[head[0] - 2];
                 read(ref rest, rest.Length);
             }
