@@ -272,6 +272,7 @@ namespace Connection
             }
             linClient = linHardware = 0;
             linReceived.Clear();
+            DataContext.PLinApiConnectionInUse = false;
         }
 
         /// <summary>
