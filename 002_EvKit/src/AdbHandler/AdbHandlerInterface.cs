@@ -16,15 +16,12 @@ namespace AdbHandler
         private static bool forwarded = false;
 
         /// <summary>
-        /// With ADB_connection_enabled, forwards local TCP Socket_port to the same port on the
-        /// phone (adb is ADB_path, the adb in that folder, or the one on the PATH).
+        /// Forwards local TCP Socket_port to the same port on the phone (adb is ADB_path, the adb
+        /// in that folder, or the one on the PATH).
         /// </summary>
         public static void Start()
         {
-            if (Settings.Default.ADB_connection_enabled)
-            {
-                forwarded = RunAdb(string.Format("forward tcp:{0} tcp:{0}", Settings.Default.Socket_port));
-            }
+            forwarded = RunAdb(string.Format("forward tcp:{0} tcp:{0}", Settings.Default.Socket_port));
         }
 
         /// <summary>
