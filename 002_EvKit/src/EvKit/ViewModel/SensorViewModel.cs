@@ -164,8 +164,9 @@ namespace EvKit.ViewModel
         {
             if (e != null)
             {
-                // Each parsed sensor is appended. READY later uses only the first one.
-                SensorItems.Add(e.Data);
+                // Each parsed sensor is appended. READY later uses only the first one. The parser
+                // runs on a worker, and the bound list changes only on the UI thread.
+                Application.Current.Dispatcher.Invoke(() => SensorItems.Add(e.Data));
             }
             else
             {
@@ -942,10 +943,10 @@ namespace EvKit.ViewModel
 
             ParseXmlFile = new DelegateCommand(() =>
             {
-                // This path calls the parser directly, with no values and an empty download key.
-                // It skips the INIT step that clears old items and shows the loading state.
+                // Loads through INIT, as Load does: old items are cleared and READY selects the
+                // file's registers and sets.
                 if (!string.IsNullOrWhiteSpace(XmlFilePath))
-                    _parser.ReadXmlFile(XmlFilePath, null, "");
+                    setParserState(XmlParserState.INIT, true);
                 else
                     NoteHandler.ShowErrorNote("Please select XML file first!", "File error");
             });
@@ -1175,7 +1176,10 @@ namespace EvKit.ViewModel
 
             ChangePollingState = new DelegateCommand(() =>
             {
-                PollingEnabled = !PollingEnabled;
+                // Polling starts only with a set whose registers are in the loaded file, never
+                // with "Show all" or no set.
+                if (PollingEnabled || SelectedRegisterSetDetails?.Count > 0)
+                    PollingEnabled = !PollingEnabled;
             });
         }
 
@@ -1261,10 +1265,11 @@ namespace EvKit.ViewModel
                         setDefaultValues();
 
                     // Old items are cleared before parsing, so the parser's XmlDetailsHandled
-                    // events append to an empty list.
+                    // events append to an empty list. A retry after FILE_NOT_FOUND or ERROR runs
+                    // on the parse worker, so the bound lists are cleared on the UI thread.
                     if (SensorItems.Any())
                     {
-                        clearSensorData();
+                        Application.Current.Dispatcher.Invoke(() => clearSensorData());
                         refreshView();
                     }
 
@@ -1380,7 +1385,9 @@ namespace EvKit.ViewModel
                 // Runs on a worker thread. handleParserState is called after ReadXmlFile returns,
                 // so states set by the parser callbacks are handled on this worker thread. READY
                 // work that touches the window, such as SetRegisterTabName, therefore goes through
-                // the dispatcher.
+                // the dispatcher. In CLI mode the UI thread does not run its dispatcher, so the
+                // register editor loads nothing.
+                if (((App)Application.Current).options.CLI) return;
                 await Task.Run(() =>
                 {
                     // When the Register EDitor is inited, this call gets the new XmlFilePath (from default location/or selected)
