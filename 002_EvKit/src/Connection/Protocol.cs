@@ -1050,10 +1050,14 @@ namespace Connection
                 }
                 // Runs for any reply of at least four bytes, even one that is not a version reply.
                 // Dispatcher.Invoke blocks this thread until the UI thread has refreshed the menu.
-                ConnectionInterface.myMainWindow.Dispatcher.Invoke(new Action(() =>
+                // In CLI there is no menu, and the UI thread waits in App.OnStartup.
+                if (!((App)System.Windows.Application.Current).options.CLI)
                 {
-                    ConnectionInterface.DataContext.RefreshSensorStreamMenu();
-                }));
+                    ConnectionInterface.myMainWindow.Dispatcher.Invoke(new Action(() =>
+                    {
+                        ConnectionInterface.DataContext.RefreshSensorStreamMenu();
+                    }));
+                }
             }
 
             return supported;
@@ -4534,13 +4538,16 @@ namespace Connection
             relinfo = 0x0;
             board_id = -1;
 
-            // Refresh sensor stream menu
+            // Refresh sensor stream menu (none in CLI, whose UI thread waits in App.OnStartup)
             try
             {
-                ConnectionInterface.myMainWindow.Dispatcher.Invoke(new Action(() =>
-                    {
-                        ConnectionInterface.DataContext.RefreshSensorStreamMenu();
-                    }));
+                if (!((App)System.Windows.Application.Current).options.CLI)
+                {
+                    ConnectionInterface.myMainWindow.Dispatcher.Invoke(new Action(() =>
+                        {
+                            ConnectionInterface.DataContext.RefreshSensorStreamMenu();
+                        }));
+                }
             }
             catch (Exception ex)
             {
