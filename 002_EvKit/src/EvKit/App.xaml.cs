@@ -235,8 +235,8 @@ namespace EvKit
 
                 base.OnStartup(e);
 
-                // The array still holds the executable path as its first element. It is passed to
-                // the parser unchanged.
+                // The array still holds the executable path as its first element; the parser below
+                // gets the arguments after it.
                 string[] arguments = Environment.GetCommandLineArgs();
 
                 //Check executable path length
