@@ -126,7 +126,7 @@ namespace Connection
                 }
                 // In CLI the UI thread waits in App.OnStartup and runs no Dispatcher.Invoke from a
                 // worker, so the thread that connects confirms the board, as the EVK-state setter does.
-                if (((App)System.Windows.Application.Current).options.CLI && IsConnected())
+                if (((App)System.Windows.Application.Current).options.CLI)
                 {
                     configureBoard(false);
                 }
