@@ -944,10 +944,6 @@ namespace Logger
                                 logLine += sensorDataStr;
                                 separatorWritten = true;
                             }
-                            else
-                            {
-                                separatorWritten = false;
-                            }
                         }
                         else if (component == "quaternion_data")
                         {
