@@ -153,6 +153,8 @@ namespace SensorFusion
                     {
                         ConnectionInterface.streamIndList.Add(reader.StreamId);
                     }
+                    // The logger takes a timestamp of 0 as not set, so replayed time starts now.
+                    e.TIME_STAMP += startTicks;
                     if (!cliMode)
                     {
                         if (!DataContext.Offline)
