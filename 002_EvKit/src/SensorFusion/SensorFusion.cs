@@ -131,17 +131,17 @@ namespace SensorFusion
         public static void ReadFileData(string file, bool cliMode)
         {
             string separator = EvKit.Properties.Settings.Default.Log_separator.Trim().Replace("\\t", "\t").Replace("\"", "");
-            RecordedDataReader reader = new RecordedDataReader(separator, EvKit.Properties.Settings.Default.Log_decimal_settings);
             long rangeEnd = cliMode ? ((App)Application.Current).options.DataRangeEnd : 0;
             lock (filterLock)
             {
                 filter.Reset();
-                // A recording always holds acc, mag and gyro; without a fusion type, all three are used.
+                // Without a fusion type, all the recorded sensors are used.
                 if (filter.Type == SensorFusionType.NO__FUSION || filter.Type == SensorFusionType.NO_FUSION)
                 {
                     filter.Type = SensorFusionType.ACC__MAG__GYRO;
                 }
             }
+            RecordedDataReader reader = new RecordedDataReader(separator, filter.Type);
             long startTicks = Stopwatch.GetTimestamp();
             long? firstTimeStamp = null;
             using (StreamReader stream = new StreamReader(file))

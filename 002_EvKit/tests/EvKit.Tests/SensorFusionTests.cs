@@ -24,9 +24,10 @@ namespace EvKit.Tests
         static double YawDeg(FusionFilter f) => 2 * Math.Atan2(f.Z, f.W) * 180 / Math.PI;
         static double AngleDeg(FusionFilter f) => 2 * Math.Acos(Math.Min(1, Math.Abs(f.W))) * 180 / Math.PI;
 
-        /// <summary>A log as DataLogger writes it: its header, then timestamp, stream id, acc, mag, gyro counts and the quaternion.</summary>
-        static string Recording(int samples, string sep, string dec)
+        /// <summary>A log as DataLogger writes it: its header, then timestamp, stream id, the sensor counts (acc, mag, gyro by default) and the quaternion.</summary>
+        static string Recording(int samples, string sep, string dec, string counts = "0 0 16394 819 0 -1092 0 0 16")
         {
+            string[] values = counts.Split(' ');
             var sb = new StringBuilder();
             sb.AppendLine("# Log File Format Version = 1.0");
             sb.AppendLine("# Board Configuration = board_k1");
@@ -37,11 +38,11 @@ namespace EvKit.Tests
             sb.AppendLine("## Log sensor data: True");
             sb.AppendLine("## Log quaternion data: True");
             sb.AppendLine("## Sensor fusion: Accelerometer + Magnetometer + Gyroscope");
-            sb.AppendLine("# timestamp;1;x;y;z;x;y;z;x;y;z;qx;qy;qz;qw");
+            sb.AppendLine("# timestamp;1;" + string.Join(";", Enumerable.Repeat("x;y;z", values.Length / 3)) + ";qx;qy;qz;qw");
             for (int i = 0; i < samples; i++)
             {
                 string ts = (i * 0.01).ToString("F9", System.Globalization.CultureInfo.InvariantCulture).Replace(".", dec);
-                sb.AppendLine(string.Join(sep, ts, "1", "0", "0", "16394", "819", "0", "-1092", "0", "0", "16", "1" + dec + "00000000", "0" + dec + "00000000", "0" + dec + "00000000", "0" + dec + "00000000"));
+                sb.AppendLine(string.Join(sep, new[] { ts, "1" }.Concat(values).Concat(new[] { "1" + dec + "00000000", "0" + dec + "00000000", "0" + dec + "00000000", "0" + dec + "00000000" })));
                 if (i == 2)
                 {
                     // A line of another stream (raw-data path) is not a fusion sample.
@@ -54,8 +55,8 @@ namespace EvKit.Tests
         [Fact]
         public void Replay_of_a_recorded_file_gives_one_quaternion_per_sample()
         {
-            // European settings: ";\t" between columns and "," as the decimal mark.
-            var reader = new RecordedDataReader(";\t", ",");
+            // Recorded where the decimal mark is a comma: ";\t" between columns, "," in the numbers.
+            var reader = new RecordedDataReader(";\t", SensorFusionType.ACC__MAG__GYRO);
             var filter = new FusionFilter { Type = SensorFusionType.ACC__MAG__GYRO };
             var samples = reader.Read(new StringReader(Recording(50, ";\t", ",")), 0).ToList();
             int quaternions = samples.Count(s => filter.Update(s.SENSOR_DATA, s.TIME_STAMP));
@@ -69,13 +70,26 @@ namespace EvKit.Tests
             Assert.False(new FusionFilter { Type = SensorFusionType.NO__FUSION }.Update(samples[0].SENSOR_DATA, 0));
         }
 
+        [Fact]
+        public void Replay_of_an_acc_gyro_recording_reads_its_gyro_columns()
+        {
+            // Acc and gyro counts, then the quaternion: 45 °/s about z for 2 s.
+            var reader = new RecordedDataReader(";\t", SensorFusionType.ACC__GYRO);
+            var filter = new FusionFilter { Type = SensorFusionType.ACC__GYRO };
+            var samples = reader.Read(new StringReader(Recording(201, ";\t", ".", "0 0 16394 0 0 720")), 0).ToList();
+            samples.ForEach(s => filter.Update(s.SENSOR_DATA, s.TIME_STAMP));
+
+            Assert.Equal(201, samples.Count);
+            Assert.InRange(YawDeg(filter), 89, 91);
+        }
+
         [Theory]
         [InlineData(0, 5)]
         [InlineData(3, 3)]
         [InlineData(9, 5)]
         public void Replay_stops_after_the_range_end(long rangeEnd, int expected)
         {
-            var reader = new RecordedDataReader(";", ".");
+            var reader = new RecordedDataReader(";", SensorFusionType.ACC__MAG__GYRO);
             Assert.Equal(expected, reader.Read(new StringReader(Recording(5, ";\t", ".")), rangeEnd).Count());
         }
 
