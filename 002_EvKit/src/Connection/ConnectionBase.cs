@@ -625,8 +625,8 @@ namespace Connection
                             }
 
                             // A first byte that is not a configured length ends the loop with
-                            // trailingData still 0, so bytes from i onward are neither processed
-                            // nor queued.
+                            // trailingData still 0; bytes from i onward are handled only when they
+                            // start with a known response header.
                             if (this.getDataLengths().Contains(length))
                             {
                                 int totalLength = (int)length;
@@ -663,6 +663,12 @@ namespace Connection
                             }
                             else
                             {
+                                byte[] rest = new byte[x.Length - i];
+                                Array.Copy(x, i, rest, 0, rest.Length);
+                                if (DataStartswithSyncHeader(rest))
+                                {
+                                    handleSyncMessageDataDuringStreaming(rest);
+                                }
                                 // this should not be possible to happen
                                 break;
                             }
