@@ -143,9 +143,10 @@ namespace Connection
                 }
 
                 List<Byte> writeRegCmd = new List<byte>();
-                // Unlike the single-byte overload, this frame has no command byte and no
-                // parity-coded address; addr is sent as given.
+                // Unlike the single-byte overload, this frame has no parity-coded address;
+                // addr is sent as given.
                 writeRegCmd.Add((byte)(value.Length + 5));
+                writeRegCmd.Add(EVKIT_MSG_WRITE_REQ_2);
                 writeRegCmd.Add(target);
                 writeRegCmd.Add(sad);
                 writeRegCmd.Add(addr);
@@ -162,8 +163,8 @@ namespace Connection
                     ConnectionInterface.read(ref retArr, msgLength - 1, false, Protocol.EVKIT_MSG_WRITE_RESP_2);
 
                     // Only a reply with the wrong type or a failing status sets false. Not being
-                    // connected also returns false. A zero length or an exception leaves the
-                    // result true.
+                    // connected also returns false, as does an exception. A zero length leaves
+                    // the result true.
                     if ((retArr[0] != EVKIT_MSG_WRITE_RESP_2) || (retArr[1] != Protocol.EVKIT_SUCCESS))
                     {
                         // Logs the first msgLength bytes of the reply; msgLength must not exceed
@@ -182,6 +183,7 @@ namespace Connection
             catch (Exception e)
             {
                 EvKit.SensorInfrastructure.Logger.LogHelper.Instance.PrintToAppErrorLog("LorsaraProtocol::WriteReg", e, EvKit.SensorInfrastructure.Interfaces.LogMsgType.ERROR);
+                writeSuccess = false;
             }
             finally
             {
@@ -252,6 +254,7 @@ namespace Connection
             catch (Exception e)
             {
                 EvKit.SensorInfrastructure.Logger.LogHelper.Instance.PrintToAppErrorLog("LorsaraProtocol::WriteReg", e, EvKit.SensorInfrastructure.Interfaces.LogMsgType.ERROR);
+                writeSuccess = false;
             }
             finally
             {
