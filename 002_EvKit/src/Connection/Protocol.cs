@@ -1466,6 +1466,7 @@ namespace Connection
                                 }
                             }
 
+                            msgSuccess = false;
                             ConnectionInterface.write(msg, msgSIze);
 
                             //changed to fixed length
@@ -1518,6 +1519,7 @@ namespace Connection
                             if (!msgSuccess)
                             {
                                 LogHelper.Instance.PrintToAppErrorLog(string.Format("Protocol::EnableMacro: Unable to enable macro: last response: type: {0}, status: {1}", messageType.ToString(), status.ToString()), EvKit.SensorInfrastructure.Interfaces.LogMsgType.ERROR);
+                                startMacroMessageList.Clear();
                                 break;
                             }
                         }
@@ -1975,6 +1977,7 @@ namespace Connection
             catch (Exception ex)
             {
                 LogHelper.Instance.PrintToAppErrorLog("Protocol::WriteReg", ex, EvKit.SensorInfrastructure.Interfaces.LogMsgType.ERROR);
+                success = false;
             }
             finally
             {
@@ -2047,6 +2050,7 @@ namespace Connection
             catch (Exception ex)
             {
                 LogHelper.Instance.PrintToAppErrorLog("Protocol::WriteRegCRC", ex, EvKit.SensorInfrastructure.Interfaces.LogMsgType.ERROR);
+                success = false;
             }
             finally
             {
@@ -2134,6 +2138,7 @@ namespace Connection
             catch (Exception ex)
             {
                 LogHelper.Instance.PrintToAppErrorLog("Protocol::WriteReg", ex, EvKit.SensorInfrastructure.Interfaces.LogMsgType.ERROR);
+                success = false;
             }
             finally
             {
@@ -2242,6 +2247,7 @@ namespace Connection
             catch (Exception ex)
             {
                 LogHelper.Instance.PrintToAppErrorLog("Protocol::PackWriteRequest5", ex, EvKit.SensorInfrastructure.Interfaces.LogMsgType.ERROR);
+                success = false;
             }
             finally
             {
@@ -4241,7 +4247,7 @@ namespace Connection
                     }
                     return -1L;
                 }
-                response_packet = receive_message(messageType, ba);
+                response_packet = receive_message(messageType, ba.Take(msgLength - 1).ToArray());
 
                 if (debugMode) Console.WriteLine("adc_counts " + string.Join(":", response_packet));
 
