@@ -22,8 +22,8 @@ namespace Connection
         /// </summary>
         public SerialPortInterface()
         {
-            // The constructor is the only place a worker is created, and Close discards it, so
-            // after any Close the read loop has nowhere to hand received bytes.
+            // Close discards the worker, and Open creates a new one if none exists, so the
+            // read loop always has somewhere to hand received bytes after reopening.
             workerThread = new MyWorkerThread("SerialDataHandler");
                 workerThread.Priority = ThreadPriority.Highest;
                 workerThread.Start();
@@ -34,6 +34,12 @@ namespace Connection
         /// </summary>
         public void Open()
         {
+            if (workerThread == null)
+            {
+                workerThread = new MyWorkerThread("SerialDataHandler");
+                workerThread.Priority = ThreadPriority.Highest;
+                workerThread.Start();
+            }
             readThread = new Thread(Read);
             readThread.IsBackground = true;
             readThread.Priority = ThreadPriority.Highest;
