@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 using EvKit;
@@ -201,6 +202,11 @@ namespace Connection
                                     }
                                 }
                             }
+                            if (numBytes == 0)
+                            {
+                                DataContext.IsConnected = false;
+                                break;
+                            }
                         }
                         else
                         {
@@ -217,6 +223,10 @@ namespace Connection
                 catch (FormatException fex)
                 {
                     LogHelper.Instance.PrintToAppErrorLog("SocketPortInterface::Read", fex, LogMsgType.ERROR);
+                }
+                catch (IOException ioex) when ((ioex.InnerException as SocketException)?.SocketErrorCode == SocketError.TimedOut)
+                {
+                    // No data arrived within the read timeout; keep reading.
                 }
                 catch (Exception ex)
                 {
