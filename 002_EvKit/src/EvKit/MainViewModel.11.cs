@@ -46,6 +46,7 @@ namespace EvKit
 
 
                 string jsonName = config.JsonName;
+                structureVersion = 0;
 
                 if (structure_version != null)
                 {
@@ -78,7 +79,7 @@ namespace EvKit
                                         });
                                         // Keyed by file name without extension, so a later config
                                         // with the same name replaces the stored path.
-                                        boardConfigFilePaths[modelName] = Path.GetFullPath(config.FileName);
+                                        boardConfigFilePaths[modelName] = Path.GetFullPath(config.FullFileName);
                                     }
                                     addedConnections.Add(jsonName);
                                 }
@@ -545,6 +546,7 @@ namespace EvKit
                                             MessageBoxImage.Hand,
                                             MessageBoxResult.OK);
                     }
+                    else
                     sensorViewModel.WriteAll.Execute();
                 }));
             }
