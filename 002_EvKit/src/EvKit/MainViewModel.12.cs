@@ -530,10 +530,10 @@ namespace EvKit
             {
                 // Restore the original stream name
                 SelectedSensorStream = SensorStreamName;
-                sensorStreamName = SelectedSensorStream;
+                sensorStreamName = SensorStreamName;
             }
             SelectedSensorStream = sensorStreamName;
-            PlotModel.LegendTitle = sensorStreamName;
+            PlotModel.LegendTitle = SelectedSensorStream;
         }
         public string ConnectionStatus
         {
