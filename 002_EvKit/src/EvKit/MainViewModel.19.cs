@@ -214,8 +214,13 @@ namespace EvKit
             try
             {
                 // File.Open with only a mode asks for read/write access with no sharing, so a file
-                // held open by another process fails here. Only IOException is handled.
+                // held open by another process fails here. A file that denies write access is
+                // not treated as locked.
                 using (File.Open(filePath, FileMode.Open)) { }
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
             }
             catch (IOException ex)
             {
@@ -555,7 +560,7 @@ namespace EvKit
                     }
                     // Supported is decided by the board file's structure_version against the
                     // versions this build accepts. Unsupported boards stay listed.
-                    boardConfigList.Add(new BoardConfigData { FileName = fileName, JsonName = jsonName, FullFileName = fullFileName, Supported = Versions.supported_board_structure_versions.Contains((double)structureVersion) });
+                    boardConfigList.Add(new BoardConfigData { FileName = fileName, JsonName = jsonName, FullFileName = fullFileName, Supported = structureVersion != null && Versions.supported_board_structure_versions.Contains((double)structureVersion) });
                     // The key is the file name without extension, so two files differing only in
                     // extension share one entry and the later one wins.
                     this.boardConfigFilePaths[fileName] = Path.GetFullPath(boardFile);
