@@ -221,7 +221,7 @@ namespace EvKit
                 {
                     // The source is disposed and cleared after every run, so the next start
                     // creates a new one.
-                    tokenCancel2.Dispose();
+                    tokenCancel2?.Dispose();
                     tokenCancel2 = null;
                 }
             }
