@@ -799,7 +799,7 @@ namespace EvKit
                 if (e.SENSOR_DATA.Length >= plotterSubChannelLineIndexes[e.STREAM_INDEX].Length)
                 {
                     // Buffers are created on demand, one per new line index.
-                    if (plotterLineData.Count < index + 1)
+                    while (plotterLineData.Count < index + 1)
                     {
                         plotterLineData.Add(new List<double>());
                     }
