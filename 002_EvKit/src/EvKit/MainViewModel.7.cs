@@ -153,7 +153,7 @@ namespace EvKit
         private void handleRegisterChange(dynamic item)
         {
 
-            string register = item.file_name.register;
+            string register = item.register.file_name;
             var name = Path.GetFileNameWithoutExtension(register);
             bool readAll = item.register.read_all;
             string comment = item.register.comment;
