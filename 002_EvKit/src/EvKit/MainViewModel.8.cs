@@ -82,7 +82,7 @@ namespace EvKit {
                 if (qty > 0) {
                     ConnectionInterface.read(ref resp, qty - 1);
                 }
-                if (resp.Length >= 2) {
+                if (qty - 1 >= 2) {
                     // The reply carries the status first and then the message id, which
                     // checkResponse compares with the id that was sent.
                     byte status = resp[0];
