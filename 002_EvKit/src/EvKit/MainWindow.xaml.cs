@@ -514,7 +514,7 @@ namespace EvKit
             string comboBoxItem = comboBox.SelectedItem as string;
 
             // Only user selections get this far. They are saved and the connection is switched.
-            if (!settingCOMPortIndex && comboBoxItem != "")
+            if (!settingCOMPortIndex && !string.IsNullOrEmpty(comboBoxItem))
             {
                 Properties.Settings.Default.COM_port = comboBoxItem as string;
                 Properties.Settings.Default.Save();
