@@ -221,7 +221,7 @@ namespace EvKit.Motor
             // field value.
             if (register.SensorValueSize == BitSize.BIT_8)
             {
-                readValue = new byte[] { register.ReadValue };
+                readValue = new byte[] { register.ReadValue, 0 };
             }
             else if (register.SensorValueSize == BitSize.BIT_16)
             {
@@ -229,16 +229,16 @@ namespace EvKit.Motor
             }
             else if (register.SensorValueSize == BitSize.BIT_24)
             {
-                readValue = register.Bit24;
+                readValue = register.Bit24.Concat(new byte[] { 0 }).ToArray();
             }
             else if (register.SensorValueSize == BitSize.BIT_32)
             {
                 readValue = register.Bit32;
             }
 
-            uint lmask = 0xFFFF;
-            // Builds a 16-bit mask with the field's bits cleared. For example, size 3 at position
-            // 4 gives (2^3 - 1) << 4 = 0x0070, so imask = 0xFFFF - 0x0070 = 0xFF8F.
+            uint lmask = 0xFFFFFFFF;
+            // Builds a 32-bit mask with the field's bits cleared. For example, size 3 at position
+            // 4 gives (2^3 - 1) << 4 = 0x0070, so imask = 0xFFFFFFFF - 0x0070 = 0xFFFFFF8F.
             uint imask = lmask - ((uint)(Math.Pow(2, size) - 1) << (int)position);
 
             uint lResult = 0;
@@ -270,15 +270,21 @@ namespace EvKit.Motor
             }
 
             lResult &= (uint)imask;
-            lResult |= lReplace;
+            lResult |= lReplace << (int)position;
 
-            // Registers wider than 16 bits get four bytes; the others get two.
+            // Registers wider than 16 bits get four bytes; the others get two. The byte padded
+            // onto an 8- or 24-bit read is dropped again before the write.
             var writeBytes = readValue.Length > 2 ? BitConverter.GetBytes(lResult) : BitConverter.GetBytes((UInt16)lResult);
 
             // Skips the write when the first two bytes of the new register value match what was
             // read.
             if (!BitConverter.ToUInt16(readValue, 0).Equals(BitConverter.ToUInt16(writeBytes, 0)))
             {
+                if (register.SensorValueSize == BitSize.BIT_8 || register.SensorValueSize == BitSize.BIT_24)
+                {
+                    writeBytes = writeBytes.Take(writeBytes.Length - 1).ToArray();
+                }
+
                 // The register update is queued on the dispatcher and runs after this method
                 // returns.
                 System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
