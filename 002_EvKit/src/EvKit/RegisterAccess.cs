@@ -108,8 +108,9 @@ namespace EvKit
         }
 
         /// <summary>
-        /// Returns false if the device is unknown or has no selected register set. Otherwise it
-        /// returns true only if the register reports WRITE after the write.
+        /// Returns false if the device is unknown, has no selected register set or has no register
+        /// at the address. Otherwise it returns true only if the register reports WRITE after the
+        /// write.
         /// </summary>
         public static bool WriteMaskedRegister(string deviceName, byte address, uint bitPosition, uint bitLength, byte[] value)
         {
@@ -124,6 +125,10 @@ namespace EvKit
                 else
                 {
                     SensorParameter param = registerModel.SelectedSensorRegister.Registers.Where(r => r.RegisterAddress == address).FirstOrDefault();
+                    if (param == null)
+                    {
+                        return false;
+                    }
 
                     byte[] val = new byte[] { };
                     if (param.SensorValueSize == BitSize.BIT_8) val = new byte[] { param.ReadValue };
@@ -132,7 +137,7 @@ namespace EvKit
                     else if (param.SensorValueSize == BitSize.BIT_32) val = param.Bit32;
 
                     // Bitmask for data that will not be changed by this masked write
-                    uint mask = 0xFFFF - ((uint)(Math.Pow(2, bitLength) - 1) << (int)bitPosition);
+                    uint mask = (uint)~((ulong)(Math.Pow(2, bitLength) - 1) << (int)bitPosition);
 
                     uint curValue = 0;
                     if (val.Length == 0)
@@ -157,9 +162,11 @@ namespace EvKit
                     curValue &= mask;
                     bitFieldValue |= curValue;
 
-                    // Registers of one or two bytes get two bytes back, and those of three or four
-                    // get four. BitConverter uses the machine's little-endian order.
+                    // A register of one to four bytes gets as many back, one without bytes gets
+                    // two. BitConverter uses the machine's little-endian order.
                     byte[] byteFieldValue = (val.Length > 2) ? BitConverter.GetBytes(bitFieldValue) : BitConverter.GetBytes((ushort)bitFieldValue);
+                    if (val.Length == 1 || val.Length == 3)
+                        byteFieldValue = byteFieldValue.Take(val.Length).ToArray();
                     if (param.Endian == Endian.BIG_ENDIAN)
                         byteFieldValue = byteFieldValue.Reverse().ToArray();
                     param.SetRegisterValue(byteFieldValue);
