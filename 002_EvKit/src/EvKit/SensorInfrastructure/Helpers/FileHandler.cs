@@ -43,13 +43,13 @@ namespace EvKit.SensorInfrastructure.Helpers
         }
 
         /// <summary>
-        /// Returns true only for a non-blank path where no file exists. Blank paths and existing
+        /// Returns true only for a non-blank path where a file exists. Blank paths and missing
         /// files give false.
         /// </summary>
         public bool IsFileExists(string path)
         {
             if (!string.IsNullOrWhiteSpace(path))
-                return File.Exists(path) ? false : true;
+                return File.Exists(path);
             return false;
         }
     }
