@@ -628,15 +628,15 @@ namespace EvKit.SensorInfrastructure.Models
             bitcount = vals.Count - CountOccurenceOfValue(vals, "x");
 
             int max = (int)Math.Pow(2, bitcount) - 1;
-            // The same labelling rule as in handlespecialbitpos applies: each number from 0 to
-            // bitcount−1 must appear, or the array write throws.
-            for (int i = 0; i < bitcount; i++)
+            // The same labelling rule as in handlespecialbitpos applies: bit n of datavalue goes to
+            // the entry labelled n, and entries that are not numbers, such as "x", are skipped.
+            for (int i = 0; i < parsevalues.Length; i++)
             {
-                int count = vals.Where(x => x.Equals(i.ToString())).Count();
-                bit_value = (datavalue >> i) & 1;
-                counter = vals.IndexOf(i.ToString());
-                parseval3[counter] = bit_value;
-                parsevalues2[counter] = bit_value.ToString();
+                if (!int.TryParse(parsevalues[i], out counter))
+                    continue;
+                bit_value = (datavalue >> counter) & 1;
+                parseval3[i] = bit_value;
+                parsevalues2[i] = bit_value.ToString();
             }
             string jointBit = String.Join("", parsevalues2);
             int totalRegister = (int)Math.Ceiling(Size / 8.0);
@@ -1281,15 +1281,15 @@ namespace EvKit.SensorInfrastructure.Models
             int max = (int)Math.Pow(2, bitcount) - 1;
             int totalRegister = (int)Math.Ceiling(((float)bitcount / (float)8));
             int register_to_read = register_number_read + totalRegister - 1;
-            // Bit i of datavalue goes to the entry labelled i. Every number from 0 to bitcount−1
-            // must appear in the list; a missing one makes IndexOf return −1, and the array write
-            // throws.
-            for (int i = 0; i < bitcount; i++)
+            // Bit n of datavalue goes to the entry labelled n. Entries that are not numbers, such
+            // as "x", are skipped and keep the memory-map bit.
+            for (int i = 0; i < parsevalues.Length; i++)
             {
-                bit_value = (datavalue >> i) & 1;
-                counter = vals.IndexOf(i.ToString());
-                parseval3[counter] = bit_value;
-                parsevalues2[counter] = bit_value.ToString();
+                if (!int.TryParse(parsevalues[i], out counter))
+                    continue;
+                bit_value = (datavalue >> counter) & 1;
+                parseval3[i] = bit_value;
+                parsevalues2[i] = bit_value.ToString();
             }
             string jointBit = String.Join("", parsevalues2);
 
@@ -1349,8 +1349,8 @@ namespace EvKit.SensorInfrastructure.Models
         }
 
         /// <summary>
-        /// −100 marks blank or non-numeric text such as "x". A literal "-100" entry cannot be told
-        /// apart from it and is dropped as well.
+        /// −100 marks blank text. Other non-numeric text such as "x" gives 0, as the failed parse
+        /// leaves 0. A literal "-100" entry cannot be told apart from blank and is dropped as well.
         /// </summary>
         public static int ConvertToInt(string stringValue)
         {
