@@ -100,10 +100,10 @@ namespace EvKit.SensorInfrastructure.Models
         {
             get
             {
-                // The fallback count is cached without notification, so registers added later are
-                // ignored. Setting a negative value re-enables the fallback.
+                // The fallback count is read from Registers on each get, without notification.
+                // Setting a negative value re-enables the fallback.
                 if (_registersCount < 0)
-                    _registersCount = Registers.Count;
+                    return Registers.Count;
                 return _registersCount;
             }
             set
