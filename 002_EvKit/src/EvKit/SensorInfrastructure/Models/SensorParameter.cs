@@ -1332,6 +1332,7 @@ namespace EvKit.SensorInfrastructure.Models
         /// <returns>true if ok</returns>
         private bool compareByte(byte[] Bit16, byte[] readValue)
         {
+            if (Bit16 == null || readValue == null) return Bit16 == readValue;
             // Arrays of different length never count as equal.
             if (Bit16.Length != readValue.Length) return false;
 
