@@ -13,6 +13,11 @@ namespace System.Windows.Threading
         {
             method.DynamicInvoke();
         }
+
+        public void Invoke(DispatcherPriority priority, Delegate method)
+        {
+            method.DynamicInvoke();
+        }
     }
 }
 

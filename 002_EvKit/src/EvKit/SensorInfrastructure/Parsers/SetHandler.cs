@@ -40,7 +40,7 @@ namespace EvKit.SensorInfrastructure.Parsers
             {
                 // Only the immediate subfolders of streamConfDir are searched, and the default
                 // folder beside the executable is added last. A missing folder ends the scan as
-                // NOT_FOUND, and a null or malformed path ends it as INVALID_PATH. Sets queued
+                // NOT_FOUND, and a null or malformed path ends it as INVALID_PATH. Sets raised
                 // before a failure are still delivered.
                 string[] dirs = System.IO.Directory.GetDirectories(streamConfDir);
                 List<string> dirList = new List<string>();
@@ -72,19 +72,18 @@ namespace EvKit.SensorInfrastructure.Parsers
                                 SetItem item = parseData(allLines);
                                 if (item != null && !setNames.Contains(item.Name))
                                 {
-                                    // Details are queued to the UI dispatcher even from the UI
-                                    // thread, while SensorSetHandled below fires at once. Its
-                                    // subscribers cannot assume every details event has arrived.
-                                    Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Send, new Action(() =>
+                                    // Details are raised on the UI dispatcher and this waits for
+                                    // them, so every details event has arrived before
+                                    // SensorSetHandled below fires.
+                                    Application.Current.Dispatcher.Invoke(DispatcherPriority.Send, new Action(() =>
                                     {
                                         OnSensorSetDetailsHandled(new SetHandlerDetailsArgs
                                         {
                                             Data = item
                                         });
                                     }));
-                                      // The name is recorded when the event is queued, so a later
-                                      // duplicate in this scan is skipped before that event has
-                                      // run.
+                                      // The name is recorded after its event has run, so a
+                                      // later duplicate in this scan is skipped.
                                       setNames.Add(item.Name);
                                 }
                             }
