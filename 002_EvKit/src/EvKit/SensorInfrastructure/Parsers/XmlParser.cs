@@ -144,14 +144,15 @@ namespace EvKit.SensorInfrastructure.Parsers
 
                                 // When a value map is given, each register's por is replaced by
                                 // the map entry for its address. The address is parsed as a
-                                // decimal int, so "0x1A" fails to parse and looks up key 0.
+                                // decimal int, so "0x1A" fails to parse and looks up key 0. A
+                                // register with no entry keeps its por attribute.
                                 if (value != null)
                                 {
                                     object val = 0;
                                     int key = 0;
                                     int.TryParse(rAddr, out key);
-                                    value.TryGetValue(key, out val);
-                                    rPor = val.ToString();
+                                    if (value.TryGetValue(key, out val))
+                                        rPor = val.ToString();
                                 }
 
                                 // Registers with info="bypass" are never added. The comparison is
