@@ -73,6 +73,10 @@ namespace EvKit.SensorUserControls
                     {
                         txtVal = int.Parse(txt, System.Globalization.NumberStyles.HexNumber);
                     }
+                    catch (System.OverflowException)
+                    {
+                        return;
+                    }
                     catch (System.FormatException)
                     {
                         // Text that does not parse, including empty text, leaves the field
@@ -85,6 +89,10 @@ namespace EvKit.SensorUserControls
                     try
                     {
                         txtVal = Convert.ToInt32(txt);
+                    }
+                    catch (System.OverflowException)
+                    {
+                        return;
                     }
                     catch (System.FormatException)
                     {
