@@ -188,7 +188,8 @@ namespace EvKit.ViewModel
                             {
                                 // The duty percent is turned into a 0..1024 count. For example, 50
                                 // % times 10.24 gives 512. Values past either end are clamped.
-                                int _inputDuty = (int)Math.Round(Convert.ToDouble(PWMInputDuty) * 10.24, 0);
+                                if (!double.TryParse(PWMInputDuty, out double _typedDuty)) return;
+                                int _inputDuty = (int)Math.Round(_typedDuty * 10.24, 0);
                                 if (_inputDuty > 1024) _inputDuty = 1024;
                                 else if (_inputDuty < 0) _inputDuty = 0;
                                 InputDuty = _inputDuty;
@@ -220,7 +221,8 @@ namespace EvKit.ViewModel
                                 {
                                     // Return applies the typed duty with the same scaling and
                                     // clamping as losing focus.
-                                    int _inputDuty = (int)Math.Round(Convert.ToDouble(PWMInputDuty) * 10.24, 0);
+                                    if (!double.TryParse(PWMInputDuty, out double _typedDuty)) return;
+                                    int _inputDuty = (int)Math.Round(_typedDuty * 10.24, 0);
                                     if (_inputDuty > 1024) _inputDuty = 1024;
                                     else if (_inputDuty < 0) _inputDuty = 0;
                                     InputDuty = _inputDuty;
@@ -819,6 +821,7 @@ namespace EvKit.ViewModel
                         // released.
                         try
                         {
+                            if (_TrackingChartName == "") return;
                             Point selectedPoint = new Point();
                             if (_TrackingChartName == "cartesianChartRPM")
                             {
