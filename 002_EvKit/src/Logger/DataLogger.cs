@@ -773,7 +773,7 @@ namespace Logger
                         }
                         // Swaps the other decimal mark for the configured one, as chosen in
                         // WriteHeader. This happens only in the raw-data path.
-                        logLine = logLine.Replace(logDecimalUsersettings, logDecimalSettings);
+                        logLine = string.Join(logSeparator, logLine.Split(new string[] { logSeparator }, StringSplitOptions.None).Select(part => part.Replace(logDecimalUsersettings, logDecimalSettings)));
                         logStream.WriteLine(logLine);
                         logStream.Flush();
                     }
@@ -843,7 +843,7 @@ namespace Logger
                             {
                                 MyTcpListener.stream.Write(bBuf, 0, bBuf.Length);
                             }
-                            catch (SocketException)
+                            catch (IOException)
                             {
                                 // Can't write to the socket.
                             }
