@@ -44,7 +44,8 @@ namespace Logger
                     catch (System.IO.IOException e)
                     {
                         // Somehow the app was not shut down and the user is trying to restart the app without resetting the usb.
-                        serverStream.Disconnect();
+                        if (serverStream.IsConnected)
+                            serverStream.Disconnect();
                         continue;
                     }
 
@@ -74,7 +75,8 @@ namespace Logger
             {
                 if (serverStream != null)
                 {
-                    serverStream.Disconnect();
+                    if (serverStream.IsConnected)
+                        serverStream.Disconnect();
                     serverStream.Close();
                 }
             }
