@@ -35,6 +35,12 @@ namespace Connection
 
         public void Open()
         {
+            if (workerThread == null)
+            {
+                workerThread = new MyWorkerThread("SocketDataHandler");
+                workerThread.Priority = ThreadPriority.Highest;
+                workerThread.Start();
+            }
             if (useADB)
             {
                 AdbHandler.AdbHandlerInterface.Start();
