@@ -39,8 +39,12 @@ namespace EvKit
                 confContentFile = File.ReadAllText(SelectedConfigKeyPath);
             }
 
-            // Hash files sit in a folder named without the suffix, so the suffix is stripped
-            // before the paths are built.
+            // Hash files sit in a folder named without the extension and the suffix, so both are
+            // stripped before the paths are built.
+            if (downloadKeyFileName.EndsWith(confKeyPostFix))
+            {
+                downloadKeyFileName = Path.GetFileNameWithoutExtension(downloadKeyFileName);
+            }
             if (downloadKeyFileName.EndsWith(suffix))
             {
                 downloadKeyFileName = downloadKeyFileName.Substring(0, downloadKeyFileName.Length - suffix.Length);
