@@ -107,6 +107,15 @@ namespace EvKit.Tests
             Assert.Empty(groups);
         }
 
+        [Fact]
+        public void SpreadBitPositionsMergeTheFieldIntoTheRegisterImage()
+        {
+            // The labels skip 12 and 13; the "x" bits keep the register image's bits.
+            var field = new FieldData { FBitPos = "15@7:6:5:4:3:2:1:0:15:14:x:x:11:10:9:8", Size = 14 };
+            byte[] written = field.handlespecialbitpos(System.BitConverter.GetBytes((ushort)0xC002), new byte[] { 0x00, 0x30 });
+            Assert.Equal(new byte[] { 0x02, 0xF0 }, written);
+        }
+
         static (List<SetItem> sets, SetHandlerEventArgs result) ReadSets(string streamConfDir, string sensorName)
         {
             // The default set folder beside the program is always searched last.
