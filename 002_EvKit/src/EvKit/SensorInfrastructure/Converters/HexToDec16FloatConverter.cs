@@ -57,7 +57,7 @@ namespace EvKit.SensorInfrastructure.Converters
                 if (!value.ToString().ToLowerInvariant().StartsWith("0x"))
                 {
                     double number = int.Parse(value.ToString());
-                    if (number > num)
+                    if (number < 0 || number > num)
                     {
                         System.Windows.Forms.MessageBox.Show("Value should be 0 ≤ x ≤  " + num.ToString());
                         return DependencyProperty.UnsetValue;
