@@ -13,14 +13,14 @@ namespace EvKit.Tests
     /// <summary>The register editor's inputs: the register XML and the register set files.</summary>
     public class RegisterEditorTests
     {
-        static (List<SensorDetails> groups, XmlReaderEventArgs result) Parse(string path)
+        static (List<SensorDetails> groups, XmlReaderEventArgs result) Parse(string path, Dictionary<int, object> values = null)
         {
             var parser = new XmlParser();
             var groups = new List<SensorDetails>();
             XmlReaderEventArgs result = null;
             parser.XmlDetailsHandled += (s, e) => groups.Add(e.Data);
             parser.XmlHandled += (s, e) => result = e;
-            parser.ReadXmlFile(path);
+            parser.ReadXmlFile(path, values);
             return (groups, result);
         }
 
@@ -86,6 +86,16 @@ namespace EvKit.Tests
             FieldData odr = ctrl1.FieldValues.Single(f => f.Name == "ODR");
             Assert.Equal(SensorControlType.DROPDOWN_LIST, odr.FieldControlType);
             Assert.Equal(4, odr.ItemData.Count);
+        }
+
+        [Fact]
+        public void ValueMapWithoutARegistersAddressKeepsItsPowerOnValue()
+        {
+            string path = Write(@"<device structure_version=""3.2""><registers name=""ACC"">
+  <register name=""WHO_AM_I"" address=""15"" por=""53"" size=""8"" /><register name=""CTRL1"" address=""16"" por=""1"" size=""8"" />
+</registers></device>");
+            var (groups, _) = Parse(path, new Dictionary<int, object> { [16] = 7 });
+            Assert.Equal(new byte[] { 53, 7 }, Assert.Single(groups).Registers.Select(r => r.PowerOnResetValue));
         }
 
         [Fact]
