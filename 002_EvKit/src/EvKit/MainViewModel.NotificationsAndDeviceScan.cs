@@ -430,7 +430,7 @@ namespace EvKit
                 int PID = System.Int32.Parse(PID1.Substring(0, 4), System.Globalization.NumberStyles.HexNumber);
 
                 // Only ports that SerialPort.GetPortNames also reports are counted.
-                if (ports.Contains((string)com))
+                if (ports.Contains(com))
                 {
                     tempVIDs.Add(VID);
                     tempPIDs.Add(PID);
@@ -478,7 +478,7 @@ namespace EvKit
                 string PID1 = zippie.Substring(indexPID + 4);
                 int PID = System.Int32.Parse(PID1.Substring(0, 4), System.Globalization.NumberStyles.HexNumber);
 
-                if (ports.Contains((string)com))
+                if (ports.Contains(com))
                 {
                     Devices_vids.Add(VID);
                     Devices_pids.Add(PID);
