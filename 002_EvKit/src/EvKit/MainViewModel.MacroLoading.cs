@@ -213,7 +213,7 @@ namespace EvKit
                 foreach (KeyValuePair<string, List<string>> column_header in tabMenuGroupList)
                 {
                     MenuItem masterMenuItem = new MenuItem() { Header = column_header.Key };
-                    foreach (string menu_group in (List<string>)column_header.Value)
+                    foreach (string menu_group in column_header.Value)
                     {
                         MenuItem menuItem = new MenuItem()
                         {
@@ -232,7 +232,7 @@ namespace EvKit
                     // Each group gets its own collection, so table items never share entries.
                     // Afterwards MacroDataControl refers to the last group's collection.
                     MacroDataControl = new ObservableCollection<MacroData>();
-                    foreach (string button_group in (List<string>)column_header.Value)
+                    foreach (string button_group in column_header.Value)
                     {
                         MacroDataControl.Add(new MacroData(this) { MacroButtonContent = button_group, doc = buttonModelMenuDict[button_group][1] });
                     }
@@ -242,7 +242,7 @@ namespace EvKit
                 foreach (KeyValuePair<string, List<string>> column_header in radioMenuGroupList)
                 {
                     MacroDataControl = new ObservableCollection<MacroData>();
-                    foreach (string radio_group in (List<string>)column_header.Value)
+                    foreach (string radio_group in column_header.Value)
                     {
                         // GroupName is the column header, so radios under one header are mutually
                         // exclusive. The doc lookup trims underscores to match the key used when
