@@ -648,7 +648,7 @@ namespace Connection
                             // Windows BLE: the first byte is the reply length counting itself, so
                             // length - 1 bytes follow. A zero length leaves readSuccess false, and
                             // the fallback below sends another request.
-                            int msgLength = (int)ConnectionInterface.readByte();
+                            int msgLength = ConnectionInterface.readByte();
                             if (msgLength > 0)
                             {
                                 ConnectionInterface.read(ref ba, msgLength - 1, false, EVKIT_MSG_VERSION_RESP);
@@ -675,7 +675,7 @@ namespace Connection
                         if (!readSuccess && !clearBuffer)
                         {
                             ConnectionInterface.write(req, req.Length);
-                            int msgLength = (int)ConnectionInterface.readByte();
+                            int msgLength = ConnectionInterface.readByte();
                             if (msgLength > 0)
                             {
                                 ConnectionInterface.read(ref ba, msgLength - 1, false, EVKIT_MSG_VERSION_RESP);
@@ -760,7 +760,7 @@ namespace Connection
                 ConnectionInterface.write(devReq, devReq.Length);
                 byte[] devResp = new byte[readbuffersize];
 
-                int msgLength = (int)ConnectionInterface.readByte();
+                int msgLength = ConnectionInterface.readByte();
                 if (msgLength > 0)
                 {
                     ConnectionInterface.read(ref devResp, msgLength - 1, false, EVKIT_MSG_DEV_ID_RESP);
@@ -1656,7 +1656,7 @@ namespace Connection
                     ConnectionInterface.write(readReq, msgLength);
                     resp = new byte[1024];
 
-                    int respLength = (int)ConnectionInterface.readByte();
+                    int respLength = ConnectionInterface.readByte();
                     if (respLength > 0)
                     {
                         ConnectionInterface.read(ref resp, respLength - 1, false, EVKIT_MSG_READ_RESP_2);
@@ -1711,7 +1711,7 @@ namespace Connection
                     ConnectionInterface.write(readReq, msgLength);
                     resp = new byte[1024];
 
-                    int respLength = (int)ConnectionInterface.readByte();
+                    int respLength = ConnectionInterface.readByte();
                     if (respLength > 0)
                     {
                         // Major 3 replies may carry a two-byte length. UnpackLengthField reads the
@@ -1779,7 +1779,7 @@ namespace Connection
                     ConnectionInterface.write(readReq, readReq.Length);
                     resp = new byte[1024];
 
-                    int msgLength = (int)ConnectionInterface.readByte();
+                    int msgLength = ConnectionInterface.readByte();
                     if (msgLength > 0)
                     {
                         ConnectionInterface.read(ref resp, msgLength - 1, false, EVKIT_MSG_READ_RESP);
@@ -1812,7 +1812,7 @@ namespace Connection
                     ConnectionInterface.write(readReq, readReq.Length);
                     resp = new byte[1024];
 
-                    int msgLength = (int)ConnectionInterface.readByte();
+                    int msgLength = ConnectionInterface.readByte();
                     if (msgLength > 0)
                     {
                         ConnectionInterface.read(ref resp, msgLength - 1, false, EVKIT_MSG_READ_RESP_2);
@@ -1857,7 +1857,7 @@ namespace Connection
                     ConnectionInterface.write(readReq, msgLength);
                     resp = new byte[1024];
 
-                    int respLength = (int)ConnectionInterface.readByte();
+                    int respLength = ConnectionInterface.readByte();
                     if (respLength > 0)
                     {
                         respLength = UnpackLengthField(respLength);
@@ -1959,7 +1959,7 @@ namespace Connection
                     //response will be EVKIT_MSG_WRITE_RESP_2.status
                     byte[] resp = new byte[1024];
 
-                    int msgLength = (int)ConnectionInterface.readByte();
+                    int msgLength = ConnectionInterface.readByte();
                     if (msgLength > 0)
                     {
                         ConnectionInterface.read(ref resp, msgLength - 1, false, EVKIT_MSG_WRITE_RESP_2);                        
@@ -2032,7 +2032,7 @@ namespace Connection
                     //response will be EVKIT_MSG_WRITE_RESP_2.status
                     byte[] resp = new byte[1024];
 
-                    int respLength = (int)ConnectionInterface.readByte();
+                    int respLength = ConnectionInterface.readByte();
                     if (respLength > 0)
                     {
                         ConnectionInterface.read(ref resp, respLength - 1, false, EVKIT_MSG_WRITE_RESP_2);
@@ -2120,7 +2120,7 @@ namespace Connection
                     //response will be EVKIT_MSG_WRITE_RESP_2.status
                     byte[] resp = new byte[1024];
 
-                    int respLength = (int)ConnectionInterface.readByte();
+                    int respLength = ConnectionInterface.readByte();
                     if (respLength > 0)
                     {
                         ConnectionInterface.read(ref resp, respLength - 1, false, EVKIT_MSG_WRITE_RESP_2);
@@ -2229,7 +2229,7 @@ namespace Connection
                     //response will be EVKIT_MSG_WRITE_RESP_2.status
                     byte[] resp = new byte[1024];
 
-                    int respLength = (int)ConnectionInterface.readByte();
+                    int respLength = ConnectionInterface.readByte();
                     if (respLength > 0)
                     {
                         ConnectionInterface.read(ref resp, respLength - 1, false, EVKIT_MSG_WRITE_RESP_2);
@@ -2424,7 +2424,7 @@ namespace Connection
 
             byte[] res = new byte[1024];
 
-            int rLength = (int)ConnectionInterface.readByte();
+            int rLength = ConnectionInterface.readByte();
             if (rLength > 0)
             {
 
@@ -2495,7 +2495,7 @@ namespace Connection
 
             byte[] res = new byte[1024];
 
-            int rLength = (int)ConnectionInterface.readByte();
+            int rLength = ConnectionInterface.readByte();
             if (rLength > 0)
             {
                 ConnectionInterface.read(ref res, rLength - 1, false, EVKIT_MSG_WRITE_RESP_2);
@@ -2562,7 +2562,7 @@ namespace Connection
 
             byte[] res = new byte[1024];
 
-            int rLength = (int)ConnectionInterface.readByte();
+            int rLength = ConnectionInterface.readByte();
             if (rLength > 0)
             {
                 ConnectionInterface.read(ref res, rLength - 1, false, EVKIT_MSG_WRITE_RESP_2);
@@ -2602,7 +2602,7 @@ namespace Connection
 
             byte busLine = (byte)(sad << 1);
 
-            int tmpCalc = ConnectionInterface.CalculateCrc8(new byte[] { (byte)busLine, (byte)addr, (byte)values[0] }, 0x107, 0x00, "msb", crcData);
+            int tmpCalc = ConnectionInterface.CalculateCrc8(new byte[] { busLine, addr, values[0] }, 0x107, 0x00, "msb", crcData);
             wData.Add(Convert.ToByte(tmpCalc));
 
             if (values.Length > 1)
@@ -2673,7 +2673,7 @@ namespace Connection
             //response will be EVKIT_MSG_WRITE_RESP_2.status
             byte[] res = new byte[1024];
 
-            int rLength = (int)ConnectionInterface.readByte();
+            int rLength = ConnectionInterface.readByte();
             if (rLength > 0)
             {
                 ConnectionInterface.read(ref res, rLength - 1, false, EVKIT_MSG_WRITE_RESP_2);
@@ -2750,7 +2750,7 @@ namespace Connection
                     Thread.Sleep(500);
                 }
 
-                byte crc = (byte)resp[2];
+                byte crc = resp[2];
 
                 byte[] toCalc = new byte[] { resp[0], resp[1] };
 
@@ -2957,7 +2957,7 @@ namespace Connection
             ConnectionInterface.write(toWrite, toWrite.Length);
             byte[] res = new byte[1024];
 
-            int rLength = (int)ConnectionInterface.readByte();
+            int rLength = ConnectionInterface.readByte();
             if (rLength > 0)
             {
                 ConnectionInterface.read(ref res, rLength - 1, false, EVKIT_MSG_SPI_RW_RESP);
@@ -3037,7 +3037,7 @@ namespace Connection
             ConnectionInterface.write(toWrite, toWrite.Length);
             byte[] res = new byte[1024];
 
-            int rLength = (int)ConnectionInterface.readByte();
+            int rLength = ConnectionInterface.readByte();
             if (rLength > 0)
             {
                 ConnectionInterface.read(ref res, rLength - 1, false, EVKIT_MSG_READ_RESP_2);
@@ -3139,7 +3139,7 @@ namespace Connection
             ConnectionInterface.write(toWrite, toWrite.Length);
             byte[] res = new byte[1024];
 
-            int rLength = (int)ConnectionInterface.readByte();
+            int rLength = ConnectionInterface.readByte();
             if (rLength > 0)
             {
                 ConnectionInterface.read(ref res, rLength - 1, false, EVKIT_MSG_READ_RESP_2);
@@ -3232,7 +3232,7 @@ namespace Connection
 
             byte bRxData = rxAll[0];
             byte bRxCrc = rxAll[1];
-            int actCrc = ConnectionInterface.CalculateCrc8(new byte[] { frameBitWrite, (byte)addr, frameBitRead, (byte)bRxData }, 0x107, 0x00, "msb", crcData);
+            int actCrc = ConnectionInterface.CalculateCrc8(new byte[] { frameBitWrite, addr, frameBitRead, bRxData }, 0x107, 0x00, "msb", crcData);
 
             if (bRxCrc != (byte)(actCrc))
             {
@@ -3415,7 +3415,7 @@ namespace Connection
             ConnectionInterface.write(readReq, readReq.Length);
             byte[] resp = new byte[1024];
 
-            int respLength = (int)ConnectionInterface.readByte();
+            int respLength = ConnectionInterface.readByte();
             if (respLength > 0)
             {
                 ConnectionInterface.read(ref resp, respLength - 1, false, EVKIT_MSG_READ_RESP_2);
@@ -3692,7 +3692,7 @@ namespace Connection
             // without readMax yields four zero bytes, which fail every reply-type check.
             byte[] resp = new byte[4];
             byte[] tmp = new byte[maxBytesToRead];
-            int msgLength = (int)ConnectionInterface.readByte(readMax);
+            int msgLength = ConnectionInterface.readByte(readMax);
             int leftSide = msgLength - 1;
 
             if (leftSide > 0 || readMax) //Note there are cases when a version response is received on the EvkitStream.
@@ -3759,7 +3759,7 @@ namespace Connection
                 //response will be EVKIT_MSG_WRITE2_RESP.status
                 byte[] resp = new byte[1024];
 
-                int msgLength2 = (int)ConnectionInterface.readByte();
+                int msgLength2 = ConnectionInterface.readByte();
                 if (msgLength2 > 0)
                 {
                     ConnectionInterface.read(ref resp, msgLength2 - 1, false, EVKIT_MSG_WRITE2_RESP);
@@ -3830,7 +3830,7 @@ namespace Connection
                 //response will be EVKIT_MSG_I2C_RW_RESP.status
                 byte[] resp = new byte[1024];
 
-                int respLength = (int)ConnectionInterface.readByte();
+                int respLength = ConnectionInterface.readByte();
                 if (respLength > 0)
                 {
                     ConnectionInterface.read(ref resp, respLength - 1);
@@ -3890,7 +3890,7 @@ namespace Connection
             ConnectionInterface.write(readReq, readReq.Length);
             resp = new byte[1024]; // Initialize the return array from length value. 
 
-            int respLength = (int)ConnectionInterface.readByte();
+            int respLength = ConnectionInterface.readByte();
             byte[] result = null;
             if (respLength > 0)
             {
@@ -3947,7 +3947,7 @@ namespace Connection
             ConnectionInterface.write(readReq, readReq.Length);
             resp = new byte[1024]; // Initialize the return array from length value. 
 
-            int respLength = (int)ConnectionInterface.readByte();
+            int respLength = ConnectionInterface.readByte();
             byte[] result = null;
             if (respLength > 0)
             {
@@ -4016,7 +4016,7 @@ namespace Connection
                 ConnectionInterface.write(readReq, readReq.Length);
                 resp = new byte[1024]; // Initialize the return array from length value. 
 
-                int respLength = (int)ConnectionInterface.readByte();
+                int respLength = ConnectionInterface.readByte();
                 if (respLength > 0)
                 {
                     ConnectionInterface.read(ref resp, respLength - 1, false, EVKIT_MSG_WRITE_RESP_2);
@@ -4102,7 +4102,7 @@ namespace Connection
             if (debugMode) Console.WriteLine("request configure_pin " + string.Join(":", req));
 
             ConnectionInterface.write(req, req.Length);
-            int msgLength = (int)ConnectionInterface.readByte();
+            int msgLength = ConnectionInterface.readByte();
             if (msgLength > 0)
             {
                 ConnectionInterface.read(ref ba, msgLength - 1, false, EVKIT_MSG_GPIO_CONFIG_RESP);
@@ -4136,7 +4136,7 @@ namespace Connection
                     byte[] req = new byte[] { 3, EVKIT_MSG_GPIO_STATE_REQ, pins };
                     if (debugMode) Console.WriteLine("EVKIT_MSG_GPIO_STATE_REQ " + string.Join(":", req));
                     ConnectionInterface.write(req, req.Length);
-                    int msgLength = (int)ConnectionInterface.readByte();
+                    int msgLength = ConnectionInterface.readByte();
                     if (msgLength > 0)
                     {
                         byte[] ba = new byte[readbuffersize];
@@ -4225,7 +4225,7 @@ namespace Connection
             if (debugMode) Console.WriteLine("adapter_read_adc request " + string.Join(":", request_packet));
             ConnectionInterface.write(request_packet, request_packet.Length);
 
-            int msgLength = (int)ConnectionInterface.readByte();
+            int msgLength = ConnectionInterface.readByte();
             byte[] ba = new byte[readbuffersize];
             if (msgLength > 0)
             {
@@ -4363,7 +4363,7 @@ namespace Connection
 
                 ushort dc = (ushort)Math.Round(dutyCycle * ((Math.Pow(2, 16)) - 2));
 
-                byte[] dc_byteArray = BitConverter.GetBytes((ushort)dc);
+                byte[] dc_byteArray = BitConverter.GetBytes(dc);
 
                 //set the enable flag high
                 int allOptions = (enable ? 1 : 0) | (pwmPolarity << 1);
@@ -4378,7 +4378,7 @@ namespace Connection
                 byte[] req = first.Concat(dc_byteArray).ToArray();
 
                 ConnectionInterface.write(req, req.Length);
-                int msgLength = (int)ConnectionInterface.readByte();
+                int msgLength = ConnectionInterface.readByte();
                 if (msgLength > 0)
                 {
                     ConnectionInterface.read(ref outputData, msgLength - 1, false, EVKIT_MSG_PWM_CONFIG_RESP);
@@ -4520,7 +4520,7 @@ namespace Connection
                 //Received packed length will always have a zero on bit 15
                 if ((msgLength & 0x80) > 0)
                 {
-                    int hi = (int)ConnectionInterface.readByte();
+                    int hi = ConnectionInterface.readByte();
                     length = length & 0x7F;
                     length = length | (hi << 7);
                 }
