@@ -549,9 +549,9 @@ namespace Connection
                     // byte data must conform to [length][headerByte] byte sequences!
                     int comparLen = this.getDataLengths()[0];
 
-                    int div = (int)Math.DivRem(x.Length, comparLen, out trailingData);
+                    int div = Math.DivRem(x.Length, comparLen, out trailingData);
                     
-                    for (int i = 0; i < x.Length - trailingData; i += (int)comparLen)
+                    for (int i = 0; i < x.Length - trailingData; i += comparLen)
                     {
                         // copy data of message length into data array ready for parsing
                         // including the first byte that describes the header
@@ -631,7 +631,7 @@ namespace Connection
                             {
                                 int totalLength = (int)length;
                                 //Maths.DivRep wont work as easily here, due to varying data lengths
-                                if (i + (int)totalLength > x.Length)
+                                if (i + totalLength > x.Length)
                                 {
                                     // stream has a tail end buffer size of totalLength - (x.Length - i) that needs to be saved and transferred over to next fetch
                                     trailingData = x.Length - i;
@@ -910,7 +910,7 @@ namespace Connection
                                         }
                                         // BitConverter reads in host byte order, so {h, l} gives
                                         // (l << 8) | h on little-endian hosts.
-                                        val = (short)BitConverter.ToInt16(new byte[] { (byte)h, (byte)l }, 0);
+                                        val = BitConverter.ToInt16(new byte[] { h, l }, 0);
                                     }
                                     else
                                     {
