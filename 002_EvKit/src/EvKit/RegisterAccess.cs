@@ -98,7 +98,7 @@ namespace EvKit
                     // not reloaded. That keeps repeated converter calls cheap.
                     if (!registerModelDict.ContainsKey(deviceName))
                     {
-                        SensorViewModel registerModel = (SensorViewModel)SimpleIoc.Default.GetInstance<SensorViewModel>();
+                        SensorViewModel registerModel = SimpleIoc.Default.GetInstance<SensorViewModel>();
 
                         registerModel.SetAndLoadXML(xmlFilePath);
                         SetRegisterModel(deviceName, registerModel);
@@ -143,9 +143,9 @@ namespace EvKit
                     if (val.Length == 0)
                         curValue = 0;
                     else if (val.Length == 1 || val.Length == 2)
-                        curValue = (ushort)BitConverter.ToUInt16(PadToLength(val, 2), 0);
+                        curValue = BitConverter.ToUInt16(PadToLength(val, 2), 0);
                     else if (val.Length == 3 || val.Length == 4)
-                        curValue = (uint)BitConverter.ToUInt32(PadToLength(val, 4), 0);
+                        curValue = BitConverter.ToUInt32(PadToLength(val, 4), 0);
 
                     // The value is ORed in without shifting or masking. It must already sit at
                     // bitPosition and have no bits set outside the field.
@@ -153,9 +153,9 @@ namespace EvKit
                     if (val.Length == 0)
                         bitFieldValue = 0;
                     else if (val.Length == 1 || val.Length == 2)
-                        bitFieldValue = (ushort)BitConverter.ToUInt16(PadToLength(value, 2), 0);
+                        bitFieldValue = BitConverter.ToUInt16(PadToLength(value, 2), 0);
                     else if (val.Length == 3 || val.Length == 4)
-                        bitFieldValue = (uint)BitConverter.ToUInt32(PadToLength(value, 4), 0);
+                        bitFieldValue = BitConverter.ToUInt32(PadToLength(value, 4), 0);
 
                     // Clearing the field in the current value first makes the result hold only the
                     // new field bits there.
