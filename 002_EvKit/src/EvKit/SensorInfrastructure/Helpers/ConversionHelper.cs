@@ -160,12 +160,12 @@ namespace EvKit.SensorInfrastructure.Helpers
             {
                 // Keeps the low three bytes in machine order. On a little-endian machine
                 // 0x00ABCDEF gives EF CD AB.
-                byte[] temp = BitConverter.GetBytes((UInt32)registerAddress);
+                byte[] temp = BitConverter.GetBytes(registerAddress);
                 Array.Copy(temp, 0, addr, 0, 3);
             }
             else if (bitSize == BitSize.BIT_32)
             {
-                addr = BitConverter.GetBytes((UInt32)registerAddress);
+                addr = BitConverter.GetBytes(registerAddress);
             }
 
             // The array is reversed as a whole, after the size-specific copy.
@@ -283,7 +283,7 @@ namespace EvKit.SensorInfrastructure.Helpers
             }
             var result = UInt16.Parse(data);
             byte[] tmp = new byte[sizeof(UInt16)];
-            tmp = BitConverter.GetBytes((ushort)result);
+            tmp = BitConverter.GetBytes(result);
             b[0] = tmp[0];
             b[1] = tmp[1];
             return b;
