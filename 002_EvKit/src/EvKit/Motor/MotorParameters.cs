@@ -269,7 +269,7 @@ namespace EvKit.Motor
                 lReplace = BitConverter.ToUInt32(newValue, 0);
             }
 
-            lResult &= (uint)imask;
+            lResult &= imask;
             lResult |= lReplace << (int)position;
 
             // Registers wider than 16 bits get four bytes; the others get two. The byte padded
