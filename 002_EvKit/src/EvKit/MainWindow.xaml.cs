@@ -516,7 +516,7 @@ namespace EvKit
             // Only user selections get this far. They are saved and the connection is switched.
             if (!settingCOMPortIndex && !string.IsNullOrEmpty(comboBoxItem))
             {
-                Properties.Settings.Default.COM_port = comboBoxItem as string;
+                Properties.Settings.Default.COM_port = comboBoxItem;
                 Properties.Settings.Default.Save();
                 Connection.ConnectionInterface.ChangeConnection(false);
                 
