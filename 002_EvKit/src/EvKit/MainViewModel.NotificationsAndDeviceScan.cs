@@ -412,10 +412,10 @@ namespace EvKit
             foreach (var comport in comPorts1)
             {
                 string com = comport.PortName;
-                string zippie = comport.DeviceID;
+                string deviceId = comport.DeviceID;
 
-                int indexVID = zippie.IndexOf("VID_");
-                int indexPID = zippie.IndexOf("PID_");
+                int indexVID = deviceId.IndexOf("VID_");
+                int indexPID = deviceId.IndexOf("PID_");
 
                 // Entries carrying neither a "VID_" nor a "PID_" marker are skipped.
                 if (indexVID == -1 && indexPID == -1)
@@ -424,9 +424,9 @@ namespace EvKit
                 }
                 // Reads the four hex digits after each marker, e.g. "USB\VID_1A2B&PID_3C4D\..."
                 // gives VID 0x1A2B = 6699 and PID 0x3C4D = 15437.
-                string VID1 = zippie.Substring(indexVID + 4);
+                string VID1 = deviceId.Substring(indexVID + 4);
                 int VID = System.Int32.Parse(VID1.Substring(0, 4), System.Globalization.NumberStyles.HexNumber);
-                string PID1 = zippie.Substring(indexPID + 4);
+                string PID1 = deviceId.Substring(indexPID + 4);
                 int PID = System.Int32.Parse(PID1.Substring(0, 4), System.Globalization.NumberStyles.HexNumber);
 
                 // Only ports that SerialPort.GetPortNames also reports are counted.
@@ -464,18 +464,18 @@ namespace EvKit
             foreach (var comport in comPorts1)
             {
                 string com = comport.PortName;
-                string zippie = comport.DeviceID;
+                string deviceId = comport.DeviceID;
 
-                int indexVID = zippie.IndexOf("VID_");
-                int indexPID = zippie.IndexOf("PID_");
+                int indexVID = deviceId.IndexOf("VID_");
+                int indexPID = deviceId.IndexOf("PID_");
 
                 if (indexVID == -1 && indexPID == -1)
                 {
                     continue;
                 }
-                string VID1 = zippie.Substring(indexVID + 4);
+                string VID1 = deviceId.Substring(indexVID + 4);
                 int VID = System.Int32.Parse(VID1.Substring(0, 4), System.Globalization.NumberStyles.HexNumber);
-                string PID1 = zippie.Substring(indexPID + 4);
+                string PID1 = deviceId.Substring(indexPID + 4);
                 int PID = System.Int32.Parse(PID1.Substring(0, 4), System.Globalization.NumberStyles.HexNumber);
 
                 if (ports.Contains(com))
