@@ -635,7 +635,7 @@ namespace EvKit.Motor
                         var afterHysStartIndex = pointB4HysIndex + 1;
                         if (afterHysStartIndex <= _sweepDown.Count() - 1)
                         {
-                            var fish = _sweepDown[afterHysStartIndex];
+                            var pointAfterHys = _sweepDown[afterHysStartIndex];
                             markedSKDPoint.AddRange(_sweepDown.GetRange(i, afterHysStartIndex - i));
                             double newX = _sweepDown[i].X + _hysteresis;
                             double newY = 0;
@@ -670,8 +670,8 @@ namespace EvKit.Motor
                                 if (double.IsInfinity(newY)) _sweepUp.Add(new Point( newX, _sweepDown[i].Y));
                                 else _sweepUp.Add(new Point(newX, newY));
 
-                                newY = NewY(pointB4Hys, fish, newX);
-                                if (double.IsInfinity(newY)) _sweepUp.Add(new Point(newX, fish.Y));
+                                newY = NewY(pointB4Hys, pointAfterHys, newX);
+                                if (double.IsInfinity(newY)) _sweepUp.Add(new Point(newX, pointAfterHys.Y));
                                 else _sweepUp.Add(new Point(newX, newY));
                                 markedPoints.Add(_regPoint.ToList().IndexOf(_regPoint.Last(rp => rp.X < newX)));
                             }
