@@ -2554,21 +2554,21 @@ namespace EvKit.ViewModel
                     {
                         // Byte count per width: BIT_8 1, BIT_16 2, BIT_24 3, BIT_32 and FLOAT_32
                         // 4. Any other size leaves 0.
-                        int blockrr = 0;
-                        if (register.SensorValueSize.Equals(BitSize.BIT_8)) blockrr = 1;
-                        if (register.SensorValueSize.Equals(BitSize.BIT_16)) blockrr = 2;
-                        if (register.SensorValueSize.Equals(BitSize.BIT_24)) blockrr = 3;
-                        if (register.SensorValueSize.Equals(BitSize.BIT_32)) blockrr = 4;
-                        if (register.SensorValueSize.Equals(BitSize.FLOAT_32)) blockrr = 4;
+                        int valueByteCount = 0;
+                        if (register.SensorValueSize.Equals(BitSize.BIT_8)) valueByteCount = 1;
+                        if (register.SensorValueSize.Equals(BitSize.BIT_16)) valueByteCount = 2;
+                        if (register.SensorValueSize.Equals(BitSize.BIT_24)) valueByteCount = 3;
+                        if (register.SensorValueSize.Equals(BitSize.BIT_32)) valueByteCount = 4;
+                        if (register.SensorValueSize.Equals(BitSize.FLOAT_32)) valueByteCount = 4;
 
                         byte[] data = new byte[1];
-                        byte[] buf = ConversionHelper.convertUintRegisterAddressToByteArray(register.RegisterAddress, blockrr, register.RegisterAddressBitSize, register.RegisterAddressEndian);
+                        byte[] buf = ConversionHelper.convertUintRegisterAddressToByteArray(register.RegisterAddress, valueByteCount, register.RegisterAddressBitSize, register.RegisterAddressEndian);
                         if (buf.Length == 1)
                         {
-                            data = Connection.ConnectionInterface.readRegister(SelectedSensorRegister.Name.ToUpper(), buf[0], blockrr);
+                            data = Connection.ConnectionInterface.readRegister(SelectedSensorRegister.Name.ToUpper(), buf[0], valueByteCount);
                         }
                         else
-                            data = Connection.ConnectionInterface.readRegister(SelectedSensorRegister.Name.ToUpper(), buf, register.RegisterAddressEndian, register.Endian, blockrr);
+                            data = Connection.ConnectionInterface.readRegister(SelectedSensorRegister.Name.ToUpper(), buf, register.RegisterAddressEndian, register.Endian, valueByteCount);
                         if (data != null && data.Any())
                         {
                             // CheckIfValueChanged runs before SetRegisterValue stores the new
