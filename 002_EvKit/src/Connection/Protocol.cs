@@ -3701,14 +3701,14 @@ namespace Connection
                 {
                     // At least five bytes are kept, which covers the four bytes GetProtocolVersion
                     // inspects.
-                    int animatesNumberOfBytesToRetrieve = 5;
-                    if (leftSide > animatesNumberOfBytesToRetrieve)
+                    int numberOfBytesToRetrieve = 5;
+                    if (leftSide > numberOfBytesToRetrieve)
                     {
-                        animatesNumberOfBytesToRetrieve = leftSide;
+                        numberOfBytesToRetrieve = leftSide;
                     }
 
                     ConnectionInterface.read(ref tmp, maxBytesToRead, readMax);
-                    resp = tmp.Take(animatesNumberOfBytesToRetrieve).ToArray();
+                    resp = tmp.Take(numberOfBytesToRetrieve).ToArray();
                 }
                 else
                 {
