@@ -23,7 +23,6 @@ namespace EvKit.SensorInfrastructure.Helpers
         {
             var index = 16 - (startpos + size);
             var b = binary.Substring(index, size);
-            var asdasd = Convert.ToInt16(b, 2);
             return Convert.ToInt32(b, 2);
         }
 
