@@ -389,8 +389,8 @@ namespace EvKit.SensorInfrastructure.Models
             else if (FieldControlType == SensorControlType.CHECKBOX)
             {
                 uint value1 = (uint)ConversionHelper.MakeBinaryShift(ShiftType.LEFT, IsSelected ? 1 : 0, BitStartPosition);
-                float asdd = (float)value1;
-                Byte[] bytes = BitConverter.GetBytes(asdd);
+                float bitsAsFloat = (float)value1;
+                Byte[] bytes = BitConverter.GetBytes(bitsAsFloat);
                 Array.Reverse(bytes);
                 return bytes;
             }
