@@ -541,9 +541,8 @@ namespace EvKit.SensorInfrastructure.Models
         /// </summary>
         private byte[] ConvertToByteArray32(uint value)
         {
-            byte[] basexs = BitConverter.GetBytes(value);
-            Array.Reverse(basexs);
-            byte[] bytes = basexs;
+            byte[] bytes = BitConverter.GetBytes(value);
+            Array.Reverse(bytes);
             return bytes;
         }
 
