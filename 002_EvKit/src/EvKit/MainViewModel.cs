@@ -806,9 +806,9 @@ namespace EvKit
         /// Each instance starts at the matching default above; OnNotificationEvent only raises
         /// these values.
         /// </summary>
-        public int notificationColumn2minWidth = 100;
-        public int notificationColumn3minWidth = 150;
-        public int notificationColumn4minWidth = 150;
+        public int notificationColumn2minWidth = notificationColumn2minWidthDefault;
+        public int notificationColumn3minWidth = notificationColumn3minWidthDefault;
+        public int notificationColumn4minWidth = notificationColumn4minWidthDefault;
         /// <summary>
         /// Minimum gap in milliseconds between two automatic scrolls of the notification list.
         /// </summary>
