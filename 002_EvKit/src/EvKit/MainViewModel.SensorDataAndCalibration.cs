@@ -170,7 +170,7 @@ namespace EvKit
             long timerElapsedMillis = timer.ElapsedMilliseconds;
             // Limits table refreshes to one per 136 ms. After a refresh at 1000 ms, a sample at
             // 1100 ms is skipped and one at 1136 ms refreshes.
-            if (!(Math.Abs(timerElapsedMillis - inclinometerViewRefreshingValue) < 136))
+            if (!(Math.Abs(timerElapsedMillis - inclinometerViewRefreshingValue) < inclinometerViewRefreshRate))
             {
                 inclinometerViewRefreshingValue = timerElapsedMillis;
                 myMainWindow.Dispatcher.InvokeAsync(() =>
@@ -234,7 +234,7 @@ namespace EvKit
 
                 // Skipped while the plotter is paused, and limited to one table refresh per 136
                 // ms.
-                if (Math.Abs(timerElapsedMillis - subChannelViewRefreshingValue) >= 136 && !PausePlotter)
+                if (Math.Abs(timerElapsedMillis - subChannelViewRefreshingValue) >= subChannelViewRefreshRate && !PausePlotter)
                 {
                     subChannelViewRefreshingValue = timerElapsedMillis; // Use delta check to set a minimum interval for the dynamic table refreshing.
 
