@@ -879,7 +879,7 @@ namespace EvKit
             try
             {
                 long elapsedMs = timer.ElapsedMilliseconds;
-                if(Math.Abs(elapsedMs - wakeUpPopUpRefreshingValue) >= 68 && !PausePlotter)
+                if(Math.Abs(elapsedMs - wakeUpPopUpRefreshingValue) >= wakeUpPopUpRefreshRate && !PausePlotter)
                 {
                     wakeUpPopUpRefreshingValue = elapsedMs;
 
