@@ -234,7 +234,7 @@ namespace EvKit
     /// This 256-point window holds only until the first call to AdjustPlotterFFTDataSize sets the
     /// real length.
     /// </summary>
-    private double[] hammingPeriod = MathNet.Numerics.Window.HammingPeriodic(256);
+    private double[] hammingPeriod = MathNet.Numerics.Window.HammingPeriodic(ConnectionInterface.defaultFFTBufferLength);
     public double[] HammingPeriod { get => hammingPeriod; set { hammingPeriod = value; RaisePropertyChanged("HammingPeriod"); } }
 
     /// <summary>
