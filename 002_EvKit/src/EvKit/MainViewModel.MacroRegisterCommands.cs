@@ -124,7 +124,7 @@ namespace EvKit
                 {
                     if (ConnectionInterface.IsConnected() && !BoardCheckOngoing)
                     {
-                        Thread.Sleep(maxNotificationListItemCount);
+                        Thread.Sleep(500);
                         break;
                     }
                     else
@@ -175,7 +175,7 @@ namespace EvKit
                         // timeout, so this blocks until one appears.
                         while (null == sensorViewModel.SelectedSensorRegister)
                         {
-                            Thread.Sleep(notificationColumn2minWidthDefault);
+                            Thread.Sleep(100);
                         }
                         sensorViewModel.ReadAll.Execute();
                     }
