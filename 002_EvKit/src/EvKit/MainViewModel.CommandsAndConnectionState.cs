@@ -810,7 +810,7 @@ namespace EvKit
                 {
                     if (StreamingChanging)
                         break;  // State change has started - continue on with wait sequence
-                    Thread.Sleep(notificationColumn2minWidthDefault);
+                    Thread.Sleep(100);
                 }
 
                 if (StreamingChanging)
@@ -818,7 +818,7 @@ namespace EvKit
                     // Wait for the state change to complete
                     for (int waitCount = 0; waitCount < 40 && StreamingChanging; waitCount++)
                     {
-                        Thread.Sleep(notificationColumn2minWidthDefault);
+                        Thread.Sleep(100);
                     }
                 }
             }
