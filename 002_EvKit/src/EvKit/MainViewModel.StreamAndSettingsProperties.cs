@@ -51,12 +51,11 @@ namespace EvKit
                 }
                 if (odr != value)
                 {
-                    if (Properties.Settings.Default.Automatic_FFT_x_axis_scaling && DataODR >= notificationColumn2minWidthDefault)
+                    if (Properties.Settings.Default.Automatic_FFT_x_axis_scaling && DataODR >= 100)
                     {
-                        // Rounds the new rate down to a multiple of
-                        // notificationColumn2minWidthDefault. With a step of 100, 1234 becomes
-                        // 1200. A rate below one step gives 0, and the condition below skips it.
-                        int currentODR = value - (value % notificationColumn2minWidthDefault);
+                        // Rounds the new rate down to a multiple of 100, so 1234 becomes 1200. A rate
+                        // below one step gives 0, and the condition below skips it.
+                        int currentODR = value - (value % 100);
                         // The distance is taken from the raw value, not from the rounded
                         // currentODR.
                         int difODR = Math.Abs(currentFFTODR - value);
