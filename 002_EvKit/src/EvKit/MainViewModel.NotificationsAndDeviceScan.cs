@@ -211,8 +211,7 @@ namespace EvKit
         }
         #endregion
 
-        #region Math
-        // Cloud values
+        #region Cloud values
         public String CloudVersionText { get; set; }
         public CloudVersionClass CloudVersionInfo { get; set; }
         public String AboutBoxURL { get; set; }
