@@ -145,8 +145,9 @@ namespace EvKit
 
 
                                         // The group's name list is created when the group's first
-                                        // visible name appears.
-                                        if (plotterSubChannelDataNames.Count < plotterMainChannelIndex + 1)
+                                        // visible name appears, after an empty list for each earlier
+                                        // group that had none, so the group number stays the index.
+                                        while (plotterSubChannelDataNames.Count < plotterMainChannelIndex + 1)
                                             plotterSubChannelDataNames.Add(new List<string>());
                                         plotterSubChannelDataNames[plotterMainChannelIndex].Add(dataIndexName.Trim());
                                         AddLineSeriesForPlotter(lineIndex);
