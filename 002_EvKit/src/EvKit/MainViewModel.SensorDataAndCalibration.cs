@@ -275,7 +275,12 @@ namespace EvKit
         {
             try
             {
-                calibratingDataAxis.Add(sensordata);
+                // Collection tasks add under the list's lock, as the calibration commands clear
+                // and read it on the UI thread.
+                lock (calibratingDataAxis)
+                {
+                    calibratingDataAxis.Add(sensordata);
+                }
             }
             catch(Exception err)
             {
@@ -356,7 +361,10 @@ namespace EvKit
                 string base_uri = "pack://application:,,,/Resources/";
                 string uri_first_position = Path.Combine(base_uri, "first_position.PNG");
                 counter = 0;
-                calibratingDataAxis.Clear();
+                lock (calibratingDataAxis)
+                {
+                    calibratingDataAxis.Clear();
+                }
                 CalibratingDone = false;
                 count = 0;
                 calibratedDataClassList.Clear();
@@ -371,7 +379,10 @@ namespace EvKit
                 try
                 {
 
-                    calibratingDataAxis.Clear();
+                    lock (calibratingDataAxis)
+                    {
+                        calibratingDataAxis.Clear();
+                    }
                     string directory = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Resources");
                     // count selects the image for the position about to be measured, from 0 to 3.
                     DisplayedImagePath = Path.Combine(directory, imageList.ElementAt(count));
@@ -414,14 +425,19 @@ namespace EvKit
                     var acc_x = new List<double>();
 
 
-                    foreach (double[] data in calibratingDataAxis)
+                    // A collection task started inside the window may still add a sample, so the
+                    // list is read under its lock and the count is that of the samples summed.
+                    lock (calibratingDataAxis)
                     {
+                        foreach (double[] data in calibratingDataAxis)
+                        {
 
-                        sumX += data[0];
-                        sumY += data[1];
-                        sumZ += data[2];
-                        sumInclinometer += data[3];
-                        acc_x.Add(data[0]);
+                            sumX += data[0];
+                            sumY += data[1];
+                            sumZ += data[2];
+                            sumInclinometer += data[3];
+                            acc_x.Add(data[0]);
+                        }
                     }
                     // Min and Max throw when no sample arrived in the window, for example when
                     // nothing is streaming. The outer catch then shows the device message and
@@ -429,7 +445,7 @@ namespace EvKit
                     minX = acc_x.Min();
                     maxX = acc_x.Max();
                     deltaX = Math.Abs(maxX - minX);
-                    countdata = calibratingDataAxis.Count;
+                    countdata = acc_x.Count;
                     averageX = sumX / countdata;
                     averageY = sumY / countdata;
 
